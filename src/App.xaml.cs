@@ -1,5 +1,4 @@
 using Symeza.DataAccess.Infrastructure;
-using Zentato.Entities.Infrastructure.Contracts;
 using Zentato.Net.Proxy;
 using Zentato.Security.Configurations;
 using Zentato.Security.Providers;

@@ -76,7 +76,7 @@ namespace Publisher.Process
 
             // The compatibility version is the current program version. The compatible component
             // id is fixed at 1.
-            publicationsComponentsCompatibilities.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.program);
+            publicationsComponentsCompatibilities.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.Program);
             publicationsComponentsCompatibilities.CompatibleComponentId = 1;
             publicationsComponentsCompatibilities.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 

@@ -60,7 +60,7 @@ namespace Publisher.Process
             // Unlike the catalog process, the compatibility version here is taken from the plugin
             // type, not from the program type.
             publicationsComponentsCompatibilities.CompatibilityVersion =
-                DataProvider.GetInstance().GetProgramVersion(eComponentType.plugin);
+                DataProvider.GetInstance().GetProgramVersion(eComponentType.Plugin);
             publicationsComponentsCompatibilities.CompatibleComponentId = 1;
             publicationsComponentsCompatibilities.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 

@@ -25,7 +25,7 @@ namespace Publisher.Process
             _component = component;
         }
 
-        public PublicationProcess Fabricate(Component component) { return Fabricate(component.ComponentType.eComponentType); }
+        public PublicationProcess Fabricate(Zentato.Entities.Component component) { return Fabricate(component.ComponentType.eComponentType); }
         public PublicationProcess Fabricate(ComponentType componentType) { return Fabricate(componentType.eComponentType); }
         /// <summary>
         /// Library and Extralibrary share one process. Any type without a case, including values

@@ -1,7 +1,7 @@
 namespace Publisher.ViewModels
 {
     using Infrastructure.Observers;
-    using Promob.Entities;
+    using Zentato.Entities;
     using System.Linq.Expressions;
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace Publisher.ViewModels
     using Infrastructure.App;
     using Infrastructure.Observers;
     using Infrastructure.RelayCommands;
-    using Promob.Entities;
+    using Zentato.Entities;
     using Resources;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -37,8 +37,8 @@ namespace Publisher.ViewModels
             if (componentList == null || componentList.Count <= 0)
             {
                 const string message = "Not Found Components";
-                Promob.Update.ControlsLibrary.MessageWindow.Show(PublisherResources.TryAgain, "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Info);
-                Promob.Update.ExceptionHandler.LogService.WriteMessage(message, "Publisher");
+                Zentato.Update.ControlsLibrary.MessageWindow.Show(PublisherResources.TryAgain, "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Info);
+                Zentato.Update.ExceptionHandler.LogService.WriteMessage(message, "Publisher");
                 return;
             }
             // The query is deferred, so each of the two collections below enumerates it separately

@@ -1,5 +1,5 @@
-using Promob.Entities;
-using Promob.Publication.Entities;
+using Zentato.Entities;
+using Zentato.Publication.Entities;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -8,23 +8,23 @@ using Publisher.Infrastructure;
 using Publisher.Infrastructure.RelayCommands;
 using Publisher.Infrastructure.Manager;
 using System.Diagnostics;
-using Promob.Update.ControlsLibrary;
+using Zentato.Update.ControlsLibrary;
 using Publisher.Resources;
-using Promob.Update.ControlsLibrary.Infrastructure.Enums;
+using Zentato.Update.ControlsLibrary.Infrastructure.Enums;
 using System.Threading;
 using System.IO;
-using Procad.DataAccess.Infrastructure;
-using Promob.Publication.Services;
-using Promob.Publication.Helpers;
-using Promob.Update.ExceptionHandler;
-using Promob.Update.ExceptionHandler.CustomExceptions;
+using Symeza.DataAccess.Infrastructure;
+using Zentato.Publication.Services;
+using Zentato.Publication.Helpers;
+using Zentato.Update.ExceptionHandler;
+using Zentato.Update.ExceptionHandler.CustomExceptions;
 using Publisher.Infrastructure.Observers;
 using Publisher.Views.UserControlViews;
 using Publisher.Entities;
 using Publisher.Models;
 using Publisher.Infrastructure.Helpers;
-using Promob.Publication.Entities.Results;
-using Publishes = Promob.Publication.Entities;
+using Zentato.Publication.Entities.Results;
+using Publishes = Zentato.Publication.Entities;
 
 namespace Publisher.ViewModels
 {
@@ -62,8 +62,8 @@ namespace Publisher.ViewModels
             _progressPhaseBarViewModel.Phase3 = PublisherResources.SaveCopy;
             _progressPhaseBarViewModel.Phase4 = PublisherResources.Publish;
 
-            _sourceIsCatalog = App.AppInfo.GetInstance().GetData<bool>("SourceIsCatalog");
-            _publicationIni = App.AppInfo.GetInstance().GetData<PublicationIni>("Integration");
+            _sourceIsCatalog = Infrastructure.App.AppInfo.GetInstance().GetData<bool>("SourceIsCatalog");
+            _publicationIni = Infrastructure.App.AppInfo.GetInstance().GetData<PublicationIni>("Integration");
             _validationService = new ValidationService();
 
             if (_sourceIsCatalog)
@@ -118,13 +118,13 @@ namespace Publisher.ViewModels
             // Verifica e recupera o Componente
             if (!string.IsNullOrEmpty(_publicationIni.LibraryId))
             {
-                var product = App.DataProvider.GetInstance().GetProduct(_publicationIni.LibraryId, _publicationIni.ProductId);
-                App.AppInfo.GetInstance().AddData("Product", product);
+                var product = Infrastructure.App.DataProvider.GetInstance().GetProduct(_publicationIni.LibraryId, _publicationIni.ProductId);
+                Infrastructure.App.AppInfo.GetInstance().AddData("Product", product);
 
                 try
                 {
-                    _component = App.DataProvider.GetInstance().GetProductRelatedComponentByProductID(_publicationIni?.SerialNumber, product.Id);
-                    App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
+                    _component = Infrastructure.App.DataProvider.GetInstance().GetProductRelatedComponentByProductID(_publicationIni?.SerialNumber, product.Id);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
                 }
                 catch (Exception exc)
                 {
@@ -149,8 +149,8 @@ namespace Publisher.ViewModels
             {
                 try
                 {
-                    _component = App.DataProvider.GetInstance().GeComponent(_publicationIni.ComponentId);
-                    App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
+                    _component = Infrastructure.App.DataProvider.GetInstance().GeComponent(_publicationIni.ComponentId);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
                 }
                 catch (Exception exc)
                 {
@@ -167,7 +167,7 @@ namespace Publisher.ViewModels
             _folderChosen = _publicationIni.PublicationPath;
 
             //Manter Atualizada a Pasta FINAL da Publicação
-            App.AppInfo.GetInstance().AddData("SourceFolder", _folderChosen);
+            Infrastructure.App.AppInfo.GetInstance().AddData("SourceFolder", _folderChosen);
         }
 
         private void ChangeViewModel(ObservableObject viewModel, Type view)
@@ -185,7 +185,7 @@ namespace Publisher.ViewModels
             if (componentsViewModel.SelectedComponent == null || componentsViewModel.SelectedComponent.Component == null)
                 return;
 
-            var componentType = App.DataProvider.GetInstance().GetComponentTypeByComponentId(componentsViewModel.SelectedComponent.Component.ComponentId);
+            var componentType = Infrastructure.App.DataProvider.GetInstance().GetComponentTypeByComponentId(componentsViewModel.SelectedComponent.Component.ComponentId);
             // If no component type is found, the wizard stays on the components page and nothing
             // is stored.
             if (componentType == null)
@@ -193,7 +193,7 @@ namespace Publisher.ViewModels
 
             componentsViewModel.SelectedComponent.Component.ComponentType = componentType;
 
-            App.AppInfo.GetInstance().AddData("Component", componentsViewModel.SelectedComponent);
+            Infrastructure.App.AppInfo.GetInstance().AddData("Component", componentsViewModel.SelectedComponent);
 
             BtnNextEnable = Visibility.Visible;
             InitializeViewModel(typeof(SourceFolderViewModel));
@@ -224,13 +224,13 @@ namespace Publisher.ViewModels
                 // see a folder from an earlier choice.
                 if (saveCopyViewModel.IsSaveCopy && !string.IsNullOrEmpty(saveCopyViewModel.FolderChosen))
                 {
-                    App.AppInfo.GetInstance().AddData("SaveCopyFolder", saveCopyViewModel.FolderChosen);
-                    App.AppInfo.GetInstance().AddData("CompactMedia", saveCopyViewModel.IsCompactMedia);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", saveCopyViewModel.FolderChosen);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("CompactMedia", saveCopyViewModel.IsCompactMedia);
                 }
                 else
                 {
-                    App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
-                    App.AppInfo.GetInstance().AddData("CompactMedia", false);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("CompactMedia", false);
                 }
 
             }
@@ -260,8 +260,8 @@ namespace Publisher.ViewModels
 
                 // These flags are reset before closing, so the shared state no longer reports a
                 // running publication or a pending cancel.
-                App.AppInfo.GetInstance().RunningPublication = false;
-                App.AppInfo.GetInstance().CancelPending = false;
+                Infrastructure.App.AppInfo.GetInstance().RunningPublication = false;
+                Infrastructure.App.AppInfo.GetInstance().CancelPending = false;
 
                 if (_sourceIsCatalog)
                 {
@@ -272,7 +272,7 @@ namespace Publisher.ViewModels
                     // A "Yes" starts a fresh Publisher.exe from the current directory. This window
                     // closes either way.
                     if (MessageBox.Show("Deseja realizar uma nova publicação?", "Nova Publicação", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-                        Process.Start(Path.Combine(Environment.CurrentDirectory, "Publisher.exe"));
+                        System.Diagnostics.Process.Start(Path.Combine(Environment.CurrentDirectory, "Publisher.exe"));
 
                     System.Windows.Application.Current.MainWindow.Close();
                 }
@@ -281,8 +281,8 @@ namespace Publisher.ViewModels
             {
                 if (runningPublicationViewModel.Error != null || _closeApp)
                 {
-                    App.AppInfo.GetInstance().RunningPublication = false;
-                    App.AppInfo.GetInstance().CancelPending = false;
+                    Infrastructure.App.AppInfo.GetInstance().RunningPublication = false;
+                    Infrastructure.App.AppInfo.GetInstance().CancelPending = false;
 
                     System.Windows.Application.Current.MainWindow.Close();
                 }
@@ -358,7 +358,7 @@ namespace Publisher.ViewModels
                 // "Component", by the components page or by the catalogue setup, before the
                 // source-folder page is created.
                 OperationResult validade = _validationService.ValidatePublisherAuthentication(_publicationIni?.SerialNumber,
-                    App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component").ComponentId);
+                    Infrastructure.App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component").ComponentId);
 
                 if (!validade.Success)
                 {
@@ -424,7 +424,7 @@ namespace Publisher.ViewModels
         {
             if (MessageWindow.Show(PublisherResources.WantCreateWildcard, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
             {
-                App.AppInfo.GetInstance().AddData("CreateWildcard", true);
+                Infrastructure.App.AppInfo.GetInstance().AddData("CreateWildcard", true);
             }
         }
 
@@ -629,10 +629,10 @@ namespace Publisher.ViewModels
                 {
                     // These values are stored only after the folder is validated, so later steps
                     // never see an unusable source folder.
-                    App.AppInfo.GetInstance().AddData("SourceFolder", this.SourceFolderViewModel.FolderChosen);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("SourceFolder", this.SourceFolderViewModel.FolderChosen);
                     _folderChosen = this.SourceFolderViewModel.FolderChosen;
-                    App.AppInfo.GetInstance().AddData("ComponentVersion", this.SourceFolderViewModel.ComponentVersion);
-                    App.AppInfo.GetInstance().AddData("PromobVersion", this.SourceFolderViewModel.PromobVersion);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("ComponentVersion", this.SourceFolderViewModel.ComponentVersion);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("PromobVersion", this.SourceFolderViewModel.ZentatoVersion);
                 }
 
 
@@ -657,9 +657,9 @@ namespace Publisher.ViewModels
         /// </summary>
         private void Publish_Execute()
         {
-            ComponentViewModel component = App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component");
+            ComponentViewModel component = Infrastructure.App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component");
 
-            string pathFileControleList = Path.Combine(App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, "ControlList.xml");
+            string pathFileControleList = Path.Combine(Infrastructure.App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, "ControlList.xml");
 
             //verificar se existe temp.
             if (File.Exists(pathFileControleList))
@@ -667,13 +667,13 @@ namespace Publisher.ViewModels
                 //ler xml - > ComponentsFilesList
                 Publishes.ComponentFilesList componentFilesList = XmlObjectSerializer<Publishes.ComponentFilesList>.Load(pathFileControleList);
 
-                string pathFileUpdate = Path.Combine(App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, componentFilesList.RequestId.ToString());
+                string pathFileUpdate = Path.Combine(Infrastructure.App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, componentFilesList.RequestId.ToString());
 
                 //verificar se existe pasta Update e se deseja continuar
                 if (File.Exists(pathFileUpdate) && MessageWindow.Show(PublisherResources.ContinuePublication, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Continue, PublisherResources.No).Value)
                 {
                     _continuePublication = true;
-                    App.AppInfo.GetInstance().AddData("ContinuePublication", true);
+                    Infrastructure.App.AppInfo.GetInstance().AddData("ContinuePublication", true);
                 }
                 else
                 {
@@ -713,7 +713,7 @@ namespace Publisher.ViewModels
                         // even though the folder has already been validated and possibly created.
                         if (!MessageWindow.Show(PublisherResources.WantSaveLocalCopy, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
                         {
-                            App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
+                            Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
                         }
                     }
                 }
@@ -738,7 +738,7 @@ namespace Publisher.ViewModels
             // while a cancel is pending only shows a message.
             if (RunningPublicationViewModel != null && RunningPublicationViewModel.Worker.IsBusy)
             {
-                if (App.AppInfo.GetInstance().CancelPending)
+                if (Infrastructure.App.AppInfo.GetInstance().CancelPending)
                 {
                     MessageWindow.Show(PublisherResources.PublisherIsShuttingDown, "Promob Publisher", eMessageType.Warning, false, null, PublisherResources.Ok);
                     return;
@@ -746,7 +746,7 @@ namespace Publisher.ViewModels
 
                 if (MessageWindow.Show(PublisherResources.WantCancel, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
                 {
-                    App.AppInfo.GetInstance().CancelPending = true;
+                    Infrastructure.App.AppInfo.GetInstance().CancelPending = true;
                     _canClose = true;
                     RunningPublicationViewModel.CancelledByeUser = true;
                     RunningPublicationViewModel.Worker.CancelAsync();

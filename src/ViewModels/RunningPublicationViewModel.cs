@@ -5,19 +5,19 @@ using System.Resources;
 using System.Windows;
 using System.ServiceModel;
 using System.Net;
-using Promob.Update.ControlsLibrary;
+using Zentato.Update.ControlsLibrary;
 using System.Xml;
-using Promob.Publication.Entities;
+using Zentato.Publication.Entities;
 using System.Linq;
-using Promob.Entities;
+using Zentato.Entities;
 using Publisher.Resources;
 using Publisher.Process;
 using Publisher.Infrastructure.Observers;
 using Publisher.Infrastructure.App;
 using Publisher.Infrastructure.Manager;
 using Publisher.Models;
-using Promob.Update.ExceptionHandler;
-using Promob.Update.ExceptionHandler.CustomExceptions;
+using Zentato.Update.ExceptionHandler;
+using Zentato.Update.ExceptionHandler.CustomExceptions;
 
 namespace Publisher.ViewModels
 {
@@ -109,7 +109,7 @@ namespace Publisher.ViewModels
                 throw new SingleMessageException(PublisherResources.ErrorToPublish);
             }
 
-            var publicationProgressInfo = new PublicationProgressInfo() { Action = Promob.Publication.Enums.ePublicationSteps.Starting, CurrentItem = 0 };
+            var publicationProgressInfo = new PublicationProgressInfo() { Action = Zentato.Publication.Enums.ePublicationSteps.Starting, CurrentItem = 0 };
             this._worker.ReportProgress(0, publicationProgressInfo);
 
             Process.PublicationProcess publication = new PublicationProcessFactory(
@@ -279,7 +279,7 @@ namespace Publisher.ViewModels
                 // Declining falls through to logging.
                 if (this.IsConnectionException(exceptionTmp))
                 {
-                    bool tryAgain = MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp), "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, true, PublisherResources.TryAgain, null).Value;
+                    bool tryAgain = MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp), "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, true, PublisherResources.TryAgain, null).Value;
 
                     if (tryAgain)
                     {
@@ -289,15 +289,15 @@ namespace Publisher.ViewModels
                 }
                 else if (exceptionTmp is InvalidNamesException)
                 {
-                    MessageWindow.Show(exceptionTmp, "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, true);
+                    MessageWindow.Show(exceptionTmp, "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, true);
                 }
                 else if (exceptionTmp is PublisherPathTooLongException)
                 {
-                    MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp), "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null);
+                    MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp), "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null);
                 }
                 else if (IsPathTooLongError(exceptionTmp))
                 {
-                    MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp) + Environment.NewLine + GetPathTooLongExceptionMessage(exceptionTmp), "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null);
+                    MessageWindow.Show(ExceptionService.GetMessage(exceptionTmp) + Environment.NewLine + GetPathTooLongExceptionMessage(exceptionTmp), "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null);
                 }
                 else
                 {
@@ -316,11 +316,11 @@ namespace Publisher.ViewModels
                     {
                         if (exceptionTmp is QueuesServiceException)
                         {
-                            MessageWindow.Show(new SingleMessageException(PublisherResources.UnableConnectServer, exceptionTmp), "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, false);
+                            MessageWindow.Show(new SingleMessageException(PublisherResources.UnableConnectServer, exceptionTmp), "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, false);
                         }
                         else
                         {
-                            MessageWindow.Show(exceptionTmp, "Promob Publisher", Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, false);
+                            MessageWindow.Show(exceptionTmp, "Promob Publisher", Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error, false, null, null, false);
                         }
                     }
                 }
@@ -355,7 +355,7 @@ namespace Publisher.ViewModels
 
             // For these steps, CurrentRunning is filled only when the item detail is non-empty.
             // Otherwise it is cleared.
-            if (progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.Copying || progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.Uploading || progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.CreatingPublication)
+            if (progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.Copying || progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.Uploading || progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.CreatingPublication)
             {
                 this.CurrentProgress = progressInfo.ItensDescription;
                 if (!string.IsNullOrEmpty(this.CurrentProgress))
@@ -367,7 +367,7 @@ namespace Publisher.ViewModels
                     this.CurrentRunning = string.Empty;
                 }
             }
-            else if (progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.Validate || progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.CreatingCopy || progressInfo.Action == Promob.Publication.Enums.ePublicationSteps.PreCopy)
+            else if (progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.Validate || progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.CreatingCopy || progressInfo.Action == Zentato.Publication.Enums.ePublicationSteps.PreCopy)
             {
                 // For these steps, the action text moves into CurrentRunning and CurrentAction is
                 // cleared. The percentage goes into CurrentProgress instead.

@@ -41,12 +41,12 @@ namespace Publisher.ViewModels
             {
                 // Only these six component types need a component version and a Zentato version.
                 // Every other type needs just a folder, and the version fields stay collapsed.
-                if (component.Component.ComponentType.eComponentType == eComponentType.program ||
-                    component.Component.ComponentType.eComponentType == eComponentType.library ||
-                    component.Component.ComponentType.eComponentType == eComponentType.addon ||
-                    component.Component.ComponentType.eComponentType == eComponentType.plugin ||
-                    component.Component.ComponentType.eComponentType == eComponentType.background ||
-                    component.Component.ComponentType.eComponentType == eComponentType.box)
+                if (component.Component.ComponentType.eComponentType == eComponentType.Program ||
+                    component.Component.ComponentType.eComponentType == eComponentType.Library ||
+                    component.Component.ComponentType.eComponentType == eComponentType.Addon ||
+                    component.Component.ComponentType.eComponentType == eComponentType.Plugin ||
+                    component.Component.ComponentType.eComponentType == eComponentType.Background ||
+                    component.Component.ComponentType.eComponentType == eComponentType.Box)
                 {
                     _requiresVersionData = true;
                     _versionDataVisibility = Visibility.Visible;

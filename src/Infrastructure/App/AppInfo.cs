@@ -1,12 +1,12 @@
-using Promob.BData.LinqToXml;
-using Promob.Entities;
-using ProCAD.Repositorio;
-using ProCAD.VSA;
+using Zentato.BData.LinqToXml;
+using Zentato.Entities;
+using SymeZa.Repositorio;
+using SymeZa.VSA;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
-using ProCADRepositorio = ProCAD.Repositorio;
+using ProCADRepositorio = SymeZa.Repositorio;
 
 namespace Publisher.Infrastructure.App
 {

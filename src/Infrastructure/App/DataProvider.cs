@@ -1,8 +1,8 @@
-using Promob.Entities;
-using Promob.Entities.Enums;
-using Promob.Publication.Repositories;
-using Promob.Security.Providers;
-using Promob.Update.ExceptionHandler.CustomExceptions;
+using Zentato.Entities;
+using Zentato.Entities.Enums;
+using Zentato.Publication.Repositories;
+using Zentato.Security.Providers;
+using Zentato.Update.ExceptionHandler.CustomExceptions;
 using Publisher.Configurations;
 using Publisher.Infrastructure.DTOs;
 using Publisher.Infrastructure.Repositories;
@@ -12,11 +12,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Procad.DataAccess.Services;
-using Procad.DataAccess.Enums;
-using Procad.DataAccess.Options;
-using Promob.Update.Components.Comparer;
-using Promob.Update.Components.Extensions;
+using Symeza.DataAccess.Services;
+using Symeza.DataAccess.Enums;
+using Symeza.DataAccess.Options;
+using Zentato.Update.Components.Comparer;
+using Zentato.Update.Components.Extensions;
 
 namespace Publisher.Infrastructure.App
 {
@@ -208,21 +208,21 @@ namespace Publisher.Infrastructure.App
             return _calendarRepository.GetDateInfo(contractEndDate);
         }
 
-        public Promob.Entities.Publication GetPublication(int publicationId)
+        public Zentato.Entities.Publication GetPublication(int publicationId)
         {
             var publication = _publicationsServiceRepository.GetPublication(publicationId);
 
             return publication;
         }
 
-        public int PostPublication(string serialNumber, int componentId, Promob.Entities.Publication publication)
+        public int PostPublication(string serialNumber, int componentId, Zentato.Entities.Publication publication)
         {
             var id = _publicationsServiceRepository.PostPublication(serialNumber, componentId, publication);
 
             return id;
         }
 
-        public int PutPublication(string serialNumber, int componentId, int publicationId, Promob.Entities.Publication publication)
+        public int PutPublication(string serialNumber, int componentId, int publicationId, Zentato.Entities.Publication publication)
         {
             var id = _publicationsServiceRepository.PutPublication(serialNumber, componentId, publicationId, publication);
 
@@ -240,7 +240,7 @@ namespace Publisher.Infrastructure.App
         /// <param name="componentId"></param>
         /// <param name="promobVersion"></param>
         /// <returns></returns>
-        public Promob.Entities.Publication GetCurrentPublication(int componentId, string promobVersion, bool activeForAll = false)
+        public Zentato.Entities.Publication GetCurrentPublication(int componentId, string promobVersion, bool activeForAll = false)
         {
             var publications = _publicationsServiceRepository.GetPublicationsActive(componentId);
 
@@ -298,9 +298,9 @@ namespace Publisher.Infrastructure.App
         /// <param name="componentsId"></param>
         /// <param name="promobVersion"></param>
         /// <returns></returns>
-        public List<Promob.Entities.Publication> GetCurrentPublications(List<int> componentsId, string promobVersion, bool activeForAll = false)
+        public List<Zentato.Entities.Publication> GetCurrentPublications(List<int> componentsId, string promobVersion, bool activeForAll = false)
         {
-            var publications = new List<Promob.Entities.Publication>();
+            var publications = new List<Zentato.Entities.Publication>();
             // Components with no fitting publication are left out, so the result can be shorter
             // than componentsId and positions don't line up.
             foreach (var id in componentsId)
@@ -320,14 +320,14 @@ namespace Publisher.Infrastructure.App
         /// </summary>
         /// <param name="serialNumber"></param>
         /// <returns></returns>
-        public List<Promob.Entities.PublicationPackageItem> GetPublicationsPackage(string serialNumber)
+        public List<Zentato.Entities.PublicationPackageItem> GetPublicationsPackage(string serialNumber)
         {
             var publication = _publicationsServiceRepository.GetPublicationsPackageBySerialNumber(serialNumber);
 
             return publication;
         }
 
-        public List<Promob.Entities.Publication> GetPublications(int componentId)
+        public List<Zentato.Entities.Publication> GetPublications(int componentId)
         {
             var publications = _publicationsServiceRepository.GetPublications(componentId);
 
@@ -377,7 +377,7 @@ namespace Publisher.Infrastructure.App
             _publicationsServiceRepository.PostPublicationServer(publicationServer);
         }
 
-        public string GetProgramVersion(Promob.Entities.Enums.eComponentType componentType)
+        public string GetProgramVersion(Zentato.Entities.Enums.eComponentType componentType)
         {
             // Content-type components take the version stored in AppInfo; programs read it from
             // the version file on disk, which can throw when the file is missing.
@@ -420,7 +420,7 @@ namespace Publisher.Infrastructure.App
             // The search returns an empty path when nothing is found, and File.Exists on that is
             // false, so this throws.
             if (!File.Exists(filePathProgram))
-                throw new SingleMessageException(PublisherResources.ErrorIdentifyPromob, new FileNotFoundException("Promob.Version not found"));
+                throw new SingleMessageException(PublisherResources.ErrorIdentifyZentato, new FileNotFoundException("Promob.Version not found"));
 
             var doc = XElement.Load(filePathProgram);
             var nodesRoot = doc.Descendants("ReleaseInfo");

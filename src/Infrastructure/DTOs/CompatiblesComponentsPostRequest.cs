@@ -1,4 +1,4 @@
-using Promob.Entities;
+using Zentato.Entities;
 
 namespace Publisher.Infrastructure.DTOs
 {

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Promob.Entities.Enums;
+using Zentato.Entities.Enums;
 using System;
 
 namespace Publisher.Infrastructure.DTOs

@@ -1,5 +1,5 @@
-using Promob.Entities;
-using Promob.Entities.Enums;
+using Zentato.Entities;
+using Zentato.Entities.Enums;
 using Publisher.Infrastructure.DTOs;
 using System;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Promob.Entities;
+using Zentato.Entities;
 using Publisher.Infrastructure.DTOs;
 
 namespace Publisher.Infrastructure.Extensions

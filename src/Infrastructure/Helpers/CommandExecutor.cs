@@ -1,4 +1,4 @@
-using Promob.Update.ControlsLibrary;
+using Zentato.Update.ControlsLibrary;
 using System.Diagnostics;
 using System.IO;
 
@@ -23,7 +23,7 @@ namespace Publisher.Infrastructure.Helpers
             var proccessInfo = new ProcessStartInfo(EXECUTOR, parameter);
             proccessInfo.WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
 
-            var process = new Process();
+            var process = new System.Diagnostics.Process();
             process.StartInfo = proccessInfo;
 
             try
@@ -31,7 +31,7 @@ namespace Publisher.Infrastructure.Helpers
                 process.Start();
                 // The current process is killed right after the executor starts, so nothing after
                 // Execute runs on success.
-                Process.GetCurrentProcess().Kill();
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
             catch (System.Exception ex)
             {

@@ -1,4 +1,4 @@
-using Promob.Update.Components.Extensions;
+using Zentato.Update.Components.Extensions;
 using System;
 using System.IO;
 using System.Xml.Linq;

@@ -1,6 +1,6 @@
-using Promob.Entities;
-using Promob.Entities.Enums;
-using Promob.Publication.Helpers;
+using Zentato.Entities;
+using Zentato.Entities.Enums;
+using Zentato.Publication.Helpers;
 using Publisher.Entities;
 using Publisher.Infrastructure.App;
 using System;

@@ -1,13 +1,13 @@
-using Promob.Entities;
-using Promob.Publication.Entities.Results;
-using Promob.Publication.Repositories;
-using Promob.Publication.Services;
-using Promob.Update.ControlsLibrary;
-using Promob.Update.Components.Helpers;
+using Zentato.Entities;
+using Zentato.Publication.Entities.Results;
+using Zentato.Publication.Repositories;
+using Zentato.Publication.Services;
+using Zentato.Update.ControlsLibrary;
+using Zentato.Update.Components.Helpers;
 using Publisher.Infrastructure.App;
 using Publisher.Resources;
 using System;
-using Promob.Entities.Enums;
+using Zentato.Entities.Enums;
 using Publisher.Infrastructure.DTOs;
 
 namespace Publisher.Infrastructure.Helpers
@@ -77,7 +77,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     PublisherResources.NotFoundProduct,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
                 System.Diagnostics.EventLog.WriteEntry(AppInfo.PUBLISHER, "Não foi possível consultar produto, verificar proxy / cadastro do Produto");
                 return false;
             }
@@ -87,7 +87,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     PublisherResources.NotFoundProduct,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
                 return false;
             }
 
@@ -101,7 +101,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     validationResult.StatusMessage,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Rejected);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Rejected);
 
                 return false;
             }
@@ -113,7 +113,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     PublisherResources.DontHaveComponentsForThisProduct,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
                 return false;
             }
 
@@ -126,7 +126,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     PublisherResources.ErrorToPublish,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
                 System.Diagnostics.EventLog.WriteEntry(AppInfo.PUBLISHER, "Tipo do componente não encontrado, verificar cadastro do Produto");
 
                 return false;
@@ -139,7 +139,7 @@ namespace Publisher.Infrastructure.Helpers
                 MessageWindow.Show(
                     PublisherResources.HasBeenExcededNumberMaxPublications,
                     "Promob Publisher",
-                    Promob.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
+                    Zentato.Update.ControlsLibrary.Infrastructure.Enums.eMessageType.Error);
                 return false;
             }
 

@@ -19,7 +19,7 @@ namespace Publisher.Infrastructure.Manager
     {
         private static string autoUpdateUrl = "https://api.publications.example/PublicationsService/Publisher/DownloadUpdate";
 
-        public static bool UpdateZentatoPublisher(bool isCatalgoSource, string[] args)
+        public static bool UpdateZentatoPublisher(bool isCatalgoSource, string[] args = null)
         {
             if (Debugger.IsAttached)
             {
@@ -42,7 +42,7 @@ namespace Publisher.Infrastructure.Manager
 
                 if (isCatalgoSource)
                 {
-                    versionZentato = DataProvider.GetInstance().GetProgramVersionByZentatoVersionFile();
+                    versionZentato = DataProvider.GetInstance().GetProgramVersionByPromobVersionFile();
                     serialNumberZentato = AppInfo.GetInstance().GetData<PublicationIni>("Integration").SerialNumber;
                 }
 

@@ -1,0 +1,89 @@
+// Stand-in for the vendor's sign-in library (Zentato.Security). No sign-in service exists here:
+// SignIn signs nobody in and raises OnUserLoggedOut with a login code saying the service is
+// unavailable, unless a test's own call has set the identity to a signed-in user.
+using System;
+using System.Threading.Tasks;
+
+namespace Zentato.Security.Configurations
+{
+    public static class SecurityInternalDefaults
+    {
+        public static int ApplicationTypeId { get; private set; }
+        public static string ProductId { get; private set; }
+        public static string Jwt { get; private set; }
+
+        public static void InitializeSecurityProperties(int applicationTypeId, string productId, string jwt)
+        {
+            ApplicationTypeId = applicationTypeId;
+            ProductId = productId;
+            Jwt = jwt;
+        }
+    }
+}
+
+namespace Zentato.Security.Providers
+{
+    using Zentato.Security.Configurations;
+
+    public class IdentityStatus
+    {
+        public bool LoggedIn { get; set; }
+        public bool IsInternalUser { get; set; }
+        public string LoginCode { get; set; }
+        public string LoginMessageDetail { get; set; }
+    }
+
+    public class IdentityControl
+    {
+        public event EventHandler OnUserLoggedIn;
+        public event EventHandler OnUserLoggedOut;
+
+        /// <summary>Set by tests only; null until a sign-in was tried.</summary>
+        public IdentityStatus IdentityStatus { get; set; }
+
+        public Task SignIn()
+        {
+            if (IdentityStatus != null && IdentityStatus.LoggedIn)
+            {
+                OnUserLoggedIn?.Invoke(this, EventArgs.Empty);
+            }
+            else
+            {
+                IdentityStatus = new IdentityStatus
+                {
+                    LoginCode = "ServiceUnavailable",
+                    LoginMessageDetail = "No sign-in service is available."
+                };
+                OnUserLoggedOut?.Invoke(this, EventArgs.Empty);
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task SignOut(bool raiseEvent)
+        {
+            if (IdentityStatus != null)
+                IdentityStatus.LoggedIn = false;
+            if (raiseEvent)
+                OnUserLoggedOut?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class IdentityProvider
+    {
+        private static IdentityControl _control = new IdentityControl();
+
+        public static void ResetControl() => _control = new IdentityControl();
+
+        public static IdentityControl GetIdentityControl() => _control;
+    }
+
+    public static class AuthHeaderProvider
+    {
+        /// <summary>"Bearer token" for the token the start received, else empty.</summary>
+        public static string GetAuthHeader()
+        {
+            return string.IsNullOrEmpty(SecurityInternalDefaults.Jwt) ? string.Empty : "Bearer " + SecurityInternalDefaults.Jwt;
+        }
+    }
+}
