@@ -3,6 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Net;
+using Symeza.DataAccess.Exceptions;
+using Symeza.DataAccess.RepositoryBase;
 using Symeza.DataAccess.Interfaces;
 using Zentato.Entities;
 using Zentato.Publication.Entities;
@@ -64,18 +68,37 @@ namespace Zentato.Publication.Process
 
 namespace Zentato.Publication.Repositories
 {
-    public class PublicationsRepository
+    public class PublicationsRepository : ResourcesRepository
     {
-        public PublicationsRepository(IWebApiRequester requester) { }
+        private const string ProductRelatedComponentsUrl = "https://api.publications.example/PublicationsService/ProductRelatedComponents";
 
-        public ProductRelatedComponent GetProductRelatedComponentByProductID(string serialNumber, int productId) => throw new NotImplementedException();
+        public PublicationsRepository(IWebApiRequester requester) : base(requester) { }
+
+        /// <summary>The component sold as the product, or null when the product has none.</summary>
+        public ProductRelatedComponent GetProductRelatedComponentByProductID(string serialNumber, int productId)
+        {
+            try
+            {
+                return Get<ProductRelatedComponent>(ProductRelatedComponentsUrl, new { serialNumber, productId });
+            }
+            catch (WebApiResponseException ex) when (ex.StatusCode == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
+        }
     }
 
-    public class ProductRepository
+    public class ProductRepository : ResourcesRepository
     {
-        public ProductRepository(IWebApiRequester requester) { }
+        private const string ProductUseRightsUrl = "https://api.vendor.example/v1/ProductUseRights";
 
-        public List<ProductUseRight> GetSystemPlugins(string serialNumber, int componentId, int productId) => throw new NotImplementedException();
+        public ProductRepository(IWebApiRequester requester) : base(requester) { }
+
+        /// <summary>The use rights that the product grants, that is the plugin products of a system.</summary>
+        public List<ProductUseRight> GetSystemPlugins(string serialNumber, int componentId, int productId)
+        {
+            return GetMany<ProductUseRight>(ProductUseRightsUrl, null, new { filter = $"ProductId eq {productId}" }).ToList();
+        }
     }
 
     public static class RequestDeltaRepository

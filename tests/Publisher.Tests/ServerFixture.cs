@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+using Zentato.Update.ControlsLibrary;
+
+namespace Publisher.Tests
+{
+    /// <summary>
+    /// One stand-in server for the whole run, loaded with data.json; ZENTATO_API_URL points the
+    /// program at it before DataProvider is first touched. Messages the program shows are kept in
+    /// Messages and answered No.
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public ServerFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            Server = new PublicationsServer.PublicationsServer(port,
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), TestFolders.New());
+            Server.Start();
+            Environment.SetEnvironmentVariable("ZENTATO_API_URL", Server.Url);
+            MessageWindow.Responder = text =>
+            {
+                lock (Messages) Messages.Add(text);
+                return false;
+            };
+        }
+
+        public static PublicationsServer.PublicationsServer Server { get; private set; }
+
+        public static List<string> Messages { get; } = new List<string>();
+
+        public void Dispose() => Server.Stop();
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture> { }
+}
