@@ -27,6 +27,7 @@ namespace PublicationsServer
             StorageFolder = Path.GetFullPath(storageFolder);
             _listener.Prefixes.Add(Url + "/");
             AddRecordRoutes();
+            AddDeltaAndStorageRoutes();
         }
 
         public string Url { get; }
@@ -92,6 +93,41 @@ namespace PublicationsServer
             Route("DELETE", @"/v1/ZentatoUpdate/Publication/(\d+)", c =>
                 Records.All("Publications").Remove(Records.Find("Publications", "PublicationId", c.Id)) ? Value(c.Id) : Answer.NotFound);
             Route("POST", "/v1/ZentatoUpdate/CompatiblesComponents", c => Add("CompatiblesComponents", new[] { (JObject)c.Body["Items"] }));
+        }
+
+        /// <summary>
+        /// The publication engine's delta (which files of a list the storage lacks, by MD5) and its
+        /// blob storage: a blob is a file under &lt;storage&gt;/&lt;container&gt;/&lt;name&gt;.
+        /// </summary>
+        private void AddDeltaAndStorageRoutes()
+        {
+            Route("POST", "/PublicationsService/Delta", c =>
+            {
+                var request = (JObject)c.Body;
+                Records.All("Deltas").Add(new JObject { ["RequestId"] = request["RequestId"], ["ComponentId"] = request["ComponentId"], ["Status"] = "Open" });
+                var missing = ((JArray)request["Files"]).Children<JObject>()
+                    .Where(f => !File.Exists(Path.Combine(StorageFolder, "files", (string)f["MD5"])));
+                return Many(missing);
+            });
+            Route("PUT", "/PublicationsService/Delta/([^/]+)/Done", c => SetDeltaStatus(c.Group(1), "Done"));
+            Route("DELETE", "/PublicationsService/Delta/([^/]+)", c => SetDeltaStatus(c.Group(1), "Cancelled"));
+            Route("PUT", "/PublicationsService/Storage/([^/]+)/([^/]+)", c =>
+            {
+                var file = Path.Combine(StorageFolder, c.Group(1), c.Group(2));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllBytes(file, c.Raw);
+                Records.All("Uploads").Add(new JObject { ["Container"] = c.Group(1), ["Name"] = c.Group(2) });
+                return new Answer(201, null);
+            });
+        }
+
+        private Answer SetDeltaStatus(string requestId, string status)
+        {
+            var delta = Records.All("Deltas").FirstOrDefault(d => (string)d["RequestId"] == requestId);
+            if (delta == null)
+                return Answer.NotFound;
+            delta["Status"] = status;
+            return Value(status);
         }
 
         private IEnumerable<JObject> PublicationsOf(int componentId) =>
@@ -189,6 +225,7 @@ namespace PublicationsServer
             public NameValueCollection Query { get; }
             public byte[] Raw { get; }
             public int Id => int.Parse(Match.Groups[1].Value);
+            public string Group(int index) => Match.Groups[index].Value;
             public JToken Body => JToken.Parse(Encoding.UTF8.GetString(Raw));
         }
 

@@ -126,8 +126,8 @@ namespace Publisher.Infrastructure.App
                 var libraryInfo = new PublicationLibrary()
                 {
                     Name = iDRepository,
-                    Revision = version,
-                    Version = revision,
+                    Version = version,
+                    Revision = revision,
                     PublicationId = publicationId
                 };
 

@@ -379,8 +379,9 @@ namespace Publisher.Infrastructure.App
 
         public string GetProgramVersion(Zentato.Entities.Enums.eComponentType componentType)
         {
-            // Content-type components take the version stored in AppInfo; programs read it from
-            // the version file on disk, which can throw when the file is missing.
+            // Content-type components take the version stored in AppInfo; programs and systems,
+            // published from inside the host's installation, read it from the version file on
+            // disk, which can throw when the file is missing.
             switch (componentType)
             {
                 case (eComponentType.Complement):
@@ -391,6 +392,7 @@ namespace Publisher.Infrastructure.App
                 case (eComponentType.Iguana):
                     return AppInfo.GetInstance().GetData<string>("PromobVersion");
                 case (eComponentType.Program):
+                case (eComponentType.System):
                     return GetProgramVersionByPromobVersionFile();
                 default:
                     // Any other type gives an empty version, and GetCurrentPublication would throw

@@ -53,11 +53,11 @@ namespace Zentato.Publication.Entities
             }
         }
 
-        /// <summary>Drops the files that lie in one of the directories (relative, either separator).</summary>
+        /// <summary>Drops the files that lie in one of the directories, wherever it stands in their path.</summary>
         public void RemoveIgnoredDirectories(List<string> directories)
         {
-            var prefixes = directories.Select(d => d.Replace('/', '\\').Trim('\\') + "\\").ToList();
-            ComponentFiles.RemoveAll(f => prefixes.Any(p => f.RelativePath.StartsWith(p, StringComparison.OrdinalIgnoreCase)));
+            var folders = directories.Select(d => "\\" + d.Replace('/', '\\').Trim('\\') + "\\").ToList();
+            ComponentFiles.RemoveAll(f => folders.Any(d => ("\\" + f.RelativePath).IndexOf(d, StringComparison.OrdinalIgnoreCase) >= 0));
         }
     }
 
