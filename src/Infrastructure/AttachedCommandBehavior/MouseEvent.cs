@@ -13,7 +13,7 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
     {
         /// <summary>
         /// Each property is named after the CLR event it hooks, because the change handler looks
-        /// the event up by the property name.
+        /// the event up by the property name; MouseLeftButtonDown hooks its Preview event.
         /// </summary>
         public static DependencyProperty MouseEnterProperty = DependencyProperty.RegisterAttached(
             "MouseEnter", typeof(ICommand), typeof(MouseEvent),
@@ -24,8 +24,8 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
             new UIPropertyMetadata(PropertyChanged));
 
         /// <summary>
-        /// Hooks the bubbling MouseLeftButtonDown event, but the handler only runs a command for
-        /// PreviewMouseLeftButtonDown, so this binding does not execute.
+        /// Hooks the tunnelling PreviewMouseLeftButtonDown event, which a TextBox does not swallow,
+        /// and OnMouseEvent runs this command for it.
         /// </summary>
         public static DependencyProperty MouseLeftButtonDownProperty = DependencyProperty.RegisterAttached(
            "MouseLeftButtonDown", typeof(ICommand), typeof(MouseEvent),
@@ -73,7 +73,7 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
 
             if (control != null)
             {
-                string methodToBind = e.Property.Name;
+                string methodToBind = e.Property == MouseLeftButtonDownProperty ? eMouseEventName.PreviewMouseLeftButtonDown.ToString() : e.Property.Name;
 
                 // Targets other than Control or Panel are ignored, and the event name must exist
                 // on the type.
@@ -95,7 +95,7 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
                 var panel = target as Panel;
                 if (panel != null)
                 {
-                    string methodToBind = e.Property.Name;
+                    string methodToBind = e.Property == MouseLeftButtonDownProperty ? eMouseEventName.PreviewMouseLeftButtonDown.ToString() : e.Property.Name;
 
                     var eventInfo = panel.GetType().GetEvent(methodToBind, BindingFlags.Instance | BindingFlags.Public);
 

@@ -8,7 +8,7 @@ namespace Publisher.Views.UserControlViews
     public partial class SourceFolderView
     {
         /// <summary>
-        /// Its layout is an empty grid; the constructor only loads it.
+        /// The constructor only loads the layout, which binds to SourceFolderViewModel.
         /// </summary>
         public SourceFolderView()
         {
