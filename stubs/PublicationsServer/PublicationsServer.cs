@@ -28,6 +28,17 @@ namespace PublicationsServer
             _listener.Prefixes.Add(Url + "/");
             AddRecordRoutes();
             AddDeltaAndStorageRoutes();
+            // The publisher's update: the newest <storage>/updates/<version>.zip above the running version.
+            Route("GET", "/PublicationsService/Publisher/DownloadUpdate", c =>
+            {
+                Records.All("UpdateRequests").Add(JObject.FromObject(c.Query.AllKeys.ToDictionary(k => k, k => c.Query[k])));
+                var folder = Path.Combine(StorageFolder, "updates");
+                var newest = (Directory.Exists(folder) ? Directory.GetFiles(folder, "*.zip") : new string[0])
+                    .Select(f => new { File = f, Version = Version.TryParse(Path.GetFileNameWithoutExtension(f), out var v) ? v : null })
+                    .Where(u => u.Version != null && u.Version > Version.Parse(c.Query["version"]))
+                    .OrderByDescending(u => u.Version).FirstOrDefault();
+                return newest == null ? Answer.NotFound : new Answer(200, null, File.ReadAllBytes(newest.File));
+            });
         }
 
         public string Url { get; }

@@ -17,7 +17,7 @@ namespace Publisher.Infrastructure.Manager
 {
     public class AutoUpdateManager
     {
-        private static string autoUpdateUrl = "https://api.publications.example/PublicationsService/Publisher/DownloadUpdate";
+        private static string autoUpdateUrl = (Environment.GetEnvironmentVariable("ZENTATO_API_URL") ?? "https://api.publications.example") + "/PublicationsService/Publisher/DownloadUpdate";
 
         public static bool UpdateZentatoPublisher(bool isCatalgoSource, string[] args = null)
         {
