@@ -28,6 +28,8 @@ using Publishes = Zentato.Publication.Entities;
 
 namespace Publisher.ViewModels
 {
+    using App = Publisher.Infrastructure.App;
+
     public class NavigableViewModel : ObservableObject
     {
         PropertyObserver<ComponentsViewModel> _observerComponentTypesViewModel;
@@ -49,7 +51,7 @@ namespace Publisher.ViewModels
         {
             // When App.IsToClose is set the constructor stops here, so the model, phase bar and
             // page view models are all left null.
-            if (App.IsToClose)
+            if (Publisher.App.IsToClose)
                 return;
 
             _navigableModel = new NavigableModel();
@@ -62,8 +64,8 @@ namespace Publisher.ViewModels
             _progressPhaseBarViewModel.Phase3 = PublisherResources.SaveCopy;
             _progressPhaseBarViewModel.Phase4 = PublisherResources.Publish;
 
-            _sourceIsCatalog = Infrastructure.App.AppInfo.GetInstance().GetData<bool>("SourceIsCatalog");
-            _publicationIni = Infrastructure.App.AppInfo.GetInstance().GetData<PublicationIni>("Integration");
+            _sourceIsCatalog = App.AppInfo.GetInstance().GetData<bool>("SourceIsCatalog");
+            _publicationIni = App.AppInfo.GetInstance().GetData<PublicationIni>("Integration");
             _validationService = new ValidationService();
 
             if (_sourceIsCatalog)
@@ -118,13 +120,13 @@ namespace Publisher.ViewModels
             // Verifica e recupera o Componente
             if (!string.IsNullOrEmpty(_publicationIni.LibraryId))
             {
-                var product = Infrastructure.App.DataProvider.GetInstance().GetProduct(_publicationIni.LibraryId, _publicationIni.ProductId);
-                Infrastructure.App.AppInfo.GetInstance().AddData("Product", product);
+                var product = App.DataProvider.GetInstance().GetProduct(_publicationIni.LibraryId, _publicationIni.ProductId);
+                App.AppInfo.GetInstance().AddData("Product", product);
 
                 try
                 {
-                    _component = Infrastructure.App.DataProvider.GetInstance().GetProductRelatedComponentByProductID(_publicationIni?.SerialNumber, product.Id);
-                    Infrastructure.App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
+                    _component = App.DataProvider.GetInstance().GetProductRelatedComponentByProductID(_publicationIni?.SerialNumber, product.Id);
+                    App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
                 }
                 catch (Exception exc)
                 {
@@ -149,8 +151,8 @@ namespace Publisher.ViewModels
             {
                 try
                 {
-                    _component = Infrastructure.App.DataProvider.GetInstance().GeComponent(_publicationIni.ComponentId);
-                    Infrastructure.App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
+                    _component = App.DataProvider.GetInstance().GeComponent(_publicationIni.ComponentId);
+                    App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
                 }
                 catch (Exception exc)
                 {
@@ -167,7 +169,7 @@ namespace Publisher.ViewModels
             _folderChosen = _publicationIni.PublicationPath;
 
             //Manter Atualizada a Pasta FINAL da Publicação
-            Infrastructure.App.AppInfo.GetInstance().AddData("SourceFolder", _folderChosen);
+            App.AppInfo.GetInstance().AddData("SourceFolder", _folderChosen);
         }
 
         private void ChangeViewModel(ObservableObject viewModel, Type view)
@@ -185,7 +187,7 @@ namespace Publisher.ViewModels
             if (componentsViewModel.SelectedComponent == null || componentsViewModel.SelectedComponent.Component == null)
                 return;
 
-            var componentType = Infrastructure.App.DataProvider.GetInstance().GetComponentTypeByComponentId(componentsViewModel.SelectedComponent.Component.ComponentId);
+            var componentType = App.DataProvider.GetInstance().GetComponentTypeByComponentId(componentsViewModel.SelectedComponent.Component.ComponentId);
             // If no component type is found, the wizard stays on the components page and nothing
             // is stored.
             if (componentType == null)
@@ -193,7 +195,7 @@ namespace Publisher.ViewModels
 
             componentsViewModel.SelectedComponent.Component.ComponentType = componentType;
 
-            Infrastructure.App.AppInfo.GetInstance().AddData("Component", componentsViewModel.SelectedComponent);
+            App.AppInfo.GetInstance().AddData("Component", componentsViewModel.SelectedComponent);
 
             BtnNextEnable = Visibility.Visible;
             InitializeViewModel(typeof(SourceFolderViewModel));
@@ -224,13 +226,13 @@ namespace Publisher.ViewModels
                 // see a folder from an earlier choice.
                 if (saveCopyViewModel.IsSaveCopy && !string.IsNullOrEmpty(saveCopyViewModel.FolderChosen))
                 {
-                    Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", saveCopyViewModel.FolderChosen);
-                    Infrastructure.App.AppInfo.GetInstance().AddData("CompactMedia", saveCopyViewModel.IsCompactMedia);
+                    App.AppInfo.GetInstance().AddData("SaveCopyFolder", saveCopyViewModel.FolderChosen);
+                    App.AppInfo.GetInstance().AddData("CompactMedia", saveCopyViewModel.IsCompactMedia);
                 }
                 else
                 {
-                    Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
-                    Infrastructure.App.AppInfo.GetInstance().AddData("CompactMedia", false);
+                    App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
+                    App.AppInfo.GetInstance().AddData("CompactMedia", false);
                 }
 
             }
@@ -260,8 +262,8 @@ namespace Publisher.ViewModels
 
                 // These flags are reset before closing, so the shared state no longer reports a
                 // running publication or a pending cancel.
-                Infrastructure.App.AppInfo.GetInstance().RunningPublication = false;
-                Infrastructure.App.AppInfo.GetInstance().CancelPending = false;
+                App.AppInfo.GetInstance().RunningPublication = false;
+                App.AppInfo.GetInstance().CancelPending = false;
 
                 if (_sourceIsCatalog)
                 {
@@ -281,8 +283,8 @@ namespace Publisher.ViewModels
             {
                 if (runningPublicationViewModel.Error != null || _closeApp)
                 {
-                    Infrastructure.App.AppInfo.GetInstance().RunningPublication = false;
-                    Infrastructure.App.AppInfo.GetInstance().CancelPending = false;
+                    App.AppInfo.GetInstance().RunningPublication = false;
+                    App.AppInfo.GetInstance().CancelPending = false;
 
                     System.Windows.Application.Current.MainWindow.Close();
                 }
@@ -358,7 +360,7 @@ namespace Publisher.ViewModels
                 // "Component", by the components page or by the catalogue setup, before the
                 // source-folder page is created.
                 OperationResult validade = _validationService.ValidatePublisherAuthentication(_publicationIni?.SerialNumber,
-                    Infrastructure.App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component").ComponentId);
+                    App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component").ComponentId);
 
                 if (!validade.Success)
                 {
@@ -424,7 +426,7 @@ namespace Publisher.ViewModels
         {
             if (MessageWindow.Show(PublisherResources.WantCreateWildcard, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
             {
-                Infrastructure.App.AppInfo.GetInstance().AddData("CreateWildcard", true);
+                App.AppInfo.GetInstance().AddData("CreateWildcard", true);
             }
         }
 
@@ -629,10 +631,10 @@ namespace Publisher.ViewModels
                 {
                     // These values are stored only after the folder is validated, so later steps
                     // never see an unusable source folder.
-                    Infrastructure.App.AppInfo.GetInstance().AddData("SourceFolder", this.SourceFolderViewModel.FolderChosen);
+                    App.AppInfo.GetInstance().AddData("SourceFolder", this.SourceFolderViewModel.FolderChosen);
                     _folderChosen = this.SourceFolderViewModel.FolderChosen;
-                    Infrastructure.App.AppInfo.GetInstance().AddData("ComponentVersion", this.SourceFolderViewModel.ComponentVersion);
-                    Infrastructure.App.AppInfo.GetInstance().AddData("PromobVersion", this.SourceFolderViewModel.ZentatoVersion);
+                    App.AppInfo.GetInstance().AddData("ComponentVersion", this.SourceFolderViewModel.ComponentVersion);
+                    App.AppInfo.GetInstance().AddData("PromobVersion", this.SourceFolderViewModel.ZentatoVersion);
                 }
 
 
@@ -657,9 +659,9 @@ namespace Publisher.ViewModels
         /// </summary>
         private void Publish_Execute()
         {
-            ComponentViewModel component = Infrastructure.App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component");
+            ComponentViewModel component = App.AppInfo.GetInstance().GetData<ComponentViewModel>("Component");
 
-            string pathFileControleList = Path.Combine(Infrastructure.App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, "ControlList.xml");
+            string pathFileControleList = Path.Combine(App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, "ControlList.xml");
 
             //verificar se existe temp.
             if (File.Exists(pathFileControleList))
@@ -667,13 +669,13 @@ namespace Publisher.ViewModels
                 //ler xml - > ComponentsFilesList
                 Publishes.ComponentFilesList componentFilesList = XmlObjectSerializer<Publishes.ComponentFilesList>.Load(pathFileControleList);
 
-                string pathFileUpdate = Path.Combine(Infrastructure.App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, componentFilesList.RequestId.ToString());
+                string pathFileUpdate = Path.Combine(App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, componentFilesList.RequestId.ToString());
 
                 //verificar se existe pasta Update e se deseja continuar
                 if (File.Exists(pathFileUpdate) && MessageWindow.Show(PublisherResources.ContinuePublication, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Continue, PublisherResources.No).Value)
                 {
                     _continuePublication = true;
-                    Infrastructure.App.AppInfo.GetInstance().AddData("ContinuePublication", true);
+                    App.AppInfo.GetInstance().AddData("ContinuePublication", true);
                 }
                 else
                 {
@@ -713,7 +715,7 @@ namespace Publisher.ViewModels
                         // even though the folder has already been validated and possibly created.
                         if (!MessageWindow.Show(PublisherResources.WantSaveLocalCopy, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
                         {
-                            Infrastructure.App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
+                            App.AppInfo.GetInstance().AddData("SaveCopyFolder", string.Empty);
                         }
                     }
                 }
@@ -738,7 +740,7 @@ namespace Publisher.ViewModels
             // while a cancel is pending only shows a message.
             if (RunningPublicationViewModel != null && RunningPublicationViewModel.Worker.IsBusy)
             {
-                if (Infrastructure.App.AppInfo.GetInstance().CancelPending)
+                if (App.AppInfo.GetInstance().CancelPending)
                 {
                     MessageWindow.Show(PublisherResources.PublisherIsShuttingDown, "Promob Publisher", eMessageType.Warning, false, null, PublisherResources.Ok);
                     return;
@@ -746,7 +748,7 @@ namespace Publisher.ViewModels
 
                 if (MessageWindow.Show(PublisherResources.WantCancel, "Promob Publisher", eMessageType.Warning, true, PublisherResources.Yes, PublisherResources.No).Value)
                 {
-                    Infrastructure.App.AppInfo.GetInstance().CancelPending = true;
+                    App.AppInfo.GetInstance().CancelPending = true;
                     _canClose = true;
                     RunningPublicationViewModel.CancelledByeUser = true;
                     RunningPublicationViewModel.Worker.CancelAsync();

@@ -235,7 +235,7 @@ namespace PublicationsServer
             public Match Match { get; }
             public NameValueCollection Query { get; }
             public byte[] Raw { get; }
-            public int Id => int.Parse(Match.Groups[1].Value);
+            public int Id => int.Parse(Group(1));
             public string Group(int index) => Match.Groups[index].Value;
             public JToken Body => JToken.Parse(Encoding.UTF8.GetString(Raw));
         }

@@ -71,6 +71,7 @@ namespace Zentato.Publication.Services.Upload
             ComponentFilesList = componentFilesList;
             PublisherLogHelper = new PublisherLogHelper(this);
             PublicationLogsProvider.GetInstance().Clear();
+            InvalidFilesLogHelper.GetInstance().Clear();
         }
 
         public ComponentFilesList ComponentFilesList { get; set; }
@@ -264,11 +265,22 @@ namespace Zentato.Publication.Services.Upload
             foreach (var file in files)
             {
                 var relative = Path.GetFullPath(file).Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
+                string md5;
+                try
+                {
+                    md5 = Hash(file);
+                }
+                catch (Exception error) when (error is IOException || error is UnauthorizedAccessException)
+                {
+                    // A file that cannot be read is left out and reported as invalid.
+                    InvalidFilesLogHelper.GetInstance().Add(file);
+                    continue;
+                }
                 ComponentFilesList.ComponentFiles.RemoveAll(f => f.RelativePath.Equals(relative, StringComparison.OrdinalIgnoreCase));
                 ComponentFilesList.ComponentFiles.Add(new ComponentFile
                 {
                     RelativePath = relative,
-                    MD5 = Hash(file),
+                    MD5 = md5,
                     Lenght = new FileInfo(file).Length.ToString()
                 });
             }

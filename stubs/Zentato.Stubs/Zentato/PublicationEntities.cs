@@ -116,6 +116,13 @@ namespace Zentato.Publication.Helpers
 
         public int Count() => _files.Count;
 
+        /// <summary>Starts the list of a new publication.</summary>
+        internal void Clear()
+        {
+            _files.Clear();
+            File.Delete(InvalidFilesPath);
+        }
+
         internal void Add(string file)
         {
             _files.Add(file);

@@ -8,14 +8,11 @@ namespace Zentato.Security.Configurations
 {
     public static class SecurityInternalDefaults
     {
-        public static int ApplicationTypeId { get; private set; }
-        public static string ProductId { get; private set; }
         public static string Jwt { get; private set; }
 
+        /// <summary>Only the token matters here: there is no sign-in service to tell the application to.</summary>
         public static void InitializeSecurityProperties(int applicationTypeId, string productId, string jwt)
         {
-            ApplicationTypeId = applicationTypeId;
-            ProductId = productId;
             Jwt = jwt;
         }
     }

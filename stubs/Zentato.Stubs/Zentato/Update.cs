@@ -88,7 +88,7 @@ namespace Zentato.Update.ExceptionHandler
     {
         private static readonly object Sync = new object();
 
-        public static string LogFile => Path.Combine(Path.GetTempPath(), "Publisher", "publisher.log");
+        private static string LogFile => Path.Combine(Path.GetTempPath(), "Publisher", "publisher.log");
 
         public static void WriteMessage(string message, string source)
         {
