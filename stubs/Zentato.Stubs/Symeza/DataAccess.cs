@@ -28,8 +28,8 @@ namespace Symeza.DataAccess.Interfaces
 {
     public interface IWebApiRequester
     {
-        /// <summary>Sends the request with the body as JSON (none when null) and returns the answer.</summary>
-        HttpResponseMessage Send(HttpMethod method, string url, string jsonBody);
+        /// <summary>Sends the request with the content (none when null) and returns the answer.</summary>
+        HttpResponseMessage Send(HttpMethod method, string url, HttpContent content);
     }
 
     public interface IWebApiRequesterOptions
@@ -74,19 +74,17 @@ namespace Symeza.DataAccess.Services
             _authHeader = authHeader;
         }
 
-        public HttpResponseMessage Send(HttpMethod method, string url, string jsonBody)
+        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content)
         {
-            var request = new HttpRequestMessage(method, RedirectToApiUrl(url));
+            var request = new HttpRequestMessage(method, RedirectToApiUrl(url)) { Content = content };
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(_mediaType));
             if (!string.IsNullOrEmpty(_authHeader))
                 request.Headers.TryAddWithoutValidation("Authorization", _authHeader);
-            if (jsonBody != null)
-                request.Content = new StringContent(jsonBody, Encoding.UTF8, _mediaType);
             return Client.SendAsync(request).Result;
         }
 
         /// <summary>Keeps path and query, and takes scheme, host and port from ZENTATO_API_URL when it is set.</summary>
-        public static string RedirectToApiUrl(string url)
+        private static string RedirectToApiUrl(string url)
         {
             var apiUrl = Environment.GetEnvironmentVariable("ZENTATO_API_URL");
             if (string.IsNullOrEmpty(apiUrl))
@@ -132,7 +130,8 @@ namespace Symeza.DataAccess.RepositoryBase
 
         private HttpResponseMessage Send(HttpMethod method, string url, object body)
         {
-            return _requester.Send(method, url, body == null ? null : JsonConvert.SerializeObject(body, _settings));
+            return _requester.Send(method, url,
+                body == null ? null : new StringContent(JsonConvert.SerializeObject(body, _settings), Encoding.UTF8, "application/json"));
         }
 
         private string Read(string url)

@@ -154,7 +154,7 @@ namespace Zentato.Publication.Services.Upload
         /// <summary>Copies the listed files that lie in this folder to the temp copy.</summary>
         public void RunTempCopy(ComponentFilesList list, string sourceFolder)
         {
-            var root = Path.GetDirectoryName(Path.GetFullPath(sourceFolder).TrimEnd(Path.DirectorySeparatorChar));
+            var root = ParentOf(sourceFolder);
             var prefix = Path.GetFileName(sourceFolder.TrimEnd(Path.DirectorySeparatorChar)) + "\\";
             CopyToTemp(list.ComponentFiles.Where(f => f.RelativePath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)), f => root);
         }
@@ -163,7 +163,7 @@ namespace Zentato.Publication.Services.Upload
         public void RunSystemTempCopy(ComponentFilesList list, string sourceFolder, List<string> ignoredDirectories,
             bool isBDataSystem, string bdataDirectory)
         {
-            var root = Path.GetDirectoryName(Path.GetFullPath(sourceFolder).TrimEnd(Path.DirectorySeparatorChar));
+            var root = ParentOf(sourceFolder);
             var bdata = Path.GetFileName(sourceFolder.TrimEnd(Path.DirectorySeparatorChar)) + "\\BData\\";
             var files = Copy(list);
             if (ignoredDirectories != null && ignoredDirectories.Count > 0)
@@ -261,7 +261,7 @@ namespace Zentato.Publication.Services.Upload
 
         private void AddFiles(string listedFolder, IEnumerable<string> files)
         {
-            var root = Path.GetDirectoryName(Path.GetFullPath(listedFolder).TrimEnd(Path.DirectorySeparatorChar));
+            var root = ParentOf(listedFolder);
             foreach (var file in files)
             {
                 var relative = Path.GetFullPath(file).Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
@@ -315,6 +315,10 @@ namespace Zentato.Publication.Services.Upload
             _worker.ReportProgress(percent, _progressInfo);
         }
 
+        /// <summary>The folder that a listed folder's relative paths start from: its parent.</summary>
+        private static string ParentOf(string folder) =>
+            Path.GetDirectoryName(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar));
+
         internal static string Local(string root, string relativePath) =>
             Path.Combine(root, relativePath.Replace('\\', Path.DirectorySeparatorChar));
 
@@ -352,9 +356,14 @@ namespace Zentato.Publication.Services.Upload
     internal class DeltaClient : ResourcesRepository
     {
         private const string ServiceUrl = "https://api.publications.example/PublicationsService";
-        private static readonly HttpClient Client = new HttpClient();
+        private readonly WebApiRequester _requester;
 
-        internal DeltaClient() : base(new WebApiRequester(eMediaType.Json, AuthHeaderProvider.GetAuthHeader())) { }
+        internal DeltaClient() : this(new WebApiRequester(eMediaType.Json, AuthHeaderProvider.GetAuthHeader())) { }
+
+        private DeltaClient(WebApiRequester requester) : base(requester)
+        {
+            _requester = requester;
+        }
 
         internal List<ComponentFile> Request(ComponentFilesList list, string serialNumber)
         {
@@ -368,17 +377,8 @@ namespace Zentato.Publication.Services.Upload
         internal void Cancel(string requestId, string serialNumber, int componentId) =>
             Check(Delete($"{ServiceUrl}/Delta/{requestId}", new { serialNumber, componentId }));
 
-        internal void PutBlob(string container, string blob, byte[] content)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Put, WebApiRequester.RedirectToApiUrl($"{ServiceUrl}/Storage/{container}/{blob}"))
-            {
-                Content = new ByteArrayContent(content)
-            };
-            var auth = AuthHeaderProvider.GetAuthHeader();
-            if (!string.IsNullOrEmpty(auth))
-                request.Headers.TryAddWithoutValidation("Authorization", auth);
-            Check(Client.SendAsync(request).Result);
-        }
+        internal void PutBlob(string container, string blob, byte[] content) =>
+            Check(_requester.Send(HttpMethod.Put, $"{ServiceUrl}/Storage/{container}/{blob}", new ByteArrayContent(content)));
 
         private static HttpResponseMessage Check(HttpResponseMessage response)
         {
