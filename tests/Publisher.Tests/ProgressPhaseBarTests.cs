@@ -27,6 +27,7 @@ namespace Publisher.Tests
 
             bar.Previous.Execute(null);
             Assert.Equal(new[] { off, off, on, off }, bar.PhasesSpot1);
+            Assert.Equal(new[] { bar.DesactiveSpot2, bar.DesactiveSpot2, bar.ActiveSpot2, bar.DesactiveSpot2 }, bar.PhasesSpot2);
         }
     }
 }

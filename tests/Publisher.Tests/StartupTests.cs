@@ -37,8 +37,9 @@ namespace Publisher.Tests
             Assert.Equal(string.Empty, StartupArgs.GetIntegrationFile(new[] { "-tk", "x", "-p" }));
             Assert.Equal(string.Empty, StartupArgs.GetJwt(new[] { "-p", "file.xml", "-tk" }));
             Assert.Equal(string.Empty, StartupArgs.GetIntegrationFile(new[] { "file.xml" }));
-            Assert.Equal(string.Empty, StartupArgs.GetJwt(new string[0]));
+            Assert.Equal(string.Empty, StartupArgs.GetJwt(new[] { "-p", "file.xml" }));
             StartupArgs.ExecuteU(new[] { "-p", "file.xml", "-u" }, appInfo);
+            StartupArgs.ExecuteU(new[] { "-p", "file.xml" }, appInfo);
 
             Assert.Equal("before", appInfo.GetData<string>(AppInfo.SAVECOPYFOLDER));
         }

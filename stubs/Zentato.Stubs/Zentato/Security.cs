@@ -1,6 +1,7 @@
 // Stand-in for the vendor's sign-in library (Zentato.Security). No sign-in service exists here:
-// SignIn signs nobody in and raises OnUserLoggedOut with a login code saying the service is
-// unavailable, unless a test's own call has set the identity to a signed-in user.
+// SignIn signs in the user of this machine as an internal user (the staff the publisher is made
+// for) and raises OnUserLoggedIn; SignOut marks them signed out and, when asked, raises
+// OnUserLoggedOut. Nothing outside this stand-in sets the identity.
 using System;
 using System.Threading.Tasks;
 
@@ -35,24 +36,13 @@ namespace Zentato.Security.Providers
         public event EventHandler OnUserLoggedIn;
         public event EventHandler OnUserLoggedOut;
 
-        /// <summary>Set by tests only; null until a sign-in was tried.</summary>
-        public IdentityStatus IdentityStatus { get; set; }
+        /// <summary>Null until a sign-in was tried.</summary>
+        public IdentityStatus IdentityStatus { get; private set; }
 
         public Task SignIn()
         {
-            if (IdentityStatus != null && IdentityStatus.LoggedIn)
-            {
-                OnUserLoggedIn?.Invoke(this, EventArgs.Empty);
-            }
-            else
-            {
-                IdentityStatus = new IdentityStatus
-                {
-                    LoginCode = "ServiceUnavailable",
-                    LoginMessageDetail = "No sign-in service is available."
-                };
-                OnUserLoggedOut?.Invoke(this, EventArgs.Empty);
-            }
+            IdentityStatus = new IdentityStatus { LoggedIn = true, IsInternalUser = true };
+            OnUserLoggedIn?.Invoke(this, EventArgs.Empty);
             return Task.CompletedTask;
         }
 
