@@ -17,7 +17,7 @@ namespace Publisher.Tests
             var all = new[]
             {
                 "catalog_woods", "code_scripts", "core_engine", "free_media", "free_models", "library_basic", "library_repeat",
-                "library_resume", "plugin_doors", "plugin_unpublished", "plugin_versions", "program_design",
+                "library_resume", "library_retry", "plugin_doors", "plugin_unpublished", "plugin_versions", "program_design",
                 "system_broken", "system_kitchen", "tools_pack", "unknown_type", "zentato"
             };
             Assert.Equal(all, page.FiltredComponents.Select(c => c.ComponentName));

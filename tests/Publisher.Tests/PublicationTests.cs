@@ -2,12 +2,15 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Publisher.Entities;
 using Publisher.Infrastructure.App;
 using Publisher.Process;
 using Publisher.Resources;
 using Xunit;
 using Zentato.Publication.Entities;
+using Zentato.Update.ControlsLibrary;
 using Zentato.Update.ExceptionHandler.CustomExceptions;
 using static Publisher.Tests.Publishing;
 
@@ -113,6 +116,37 @@ namespace Publisher.Tests
             var running = Run();
 
             AssertPublished(running, 114, "2.0", Path.Combine(copy, "moved"), "1:");
+        }
+
+        [Fact]
+        public void LostServerAsksToTryAgainAndTheRetryCompletes()
+        {
+            var source = Files(Path.Combine(TestFolders.New(), "library_retry"), "a.txt", "b/c.txt");
+            Prepare(116, source, "3.0");
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Environment.SetEnvironmentVariable("ZENTATO_API_URL", "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port);
+            probe.Stop();
+            var asked = 0;
+            var answer = MessageWindow.Responder;
+            MessageWindow.Responder = text =>
+            {
+                asked++;
+                Environment.SetEnvironmentVariable("ZENTATO_API_URL", ServerFixture.Server.Url);
+                return true;
+            };
+            try
+            {
+                var running = Run();
+
+                Assert.Equal(1, asked);
+                AssertPublished(running, 116, "3.0", source, "1:");
+            }
+            finally
+            {
+                MessageWindow.Responder = answer;
+                Environment.SetEnvironmentVariable("ZENTATO_API_URL", ServerFixture.Server.Url);
+            }
         }
 
         [Fact]

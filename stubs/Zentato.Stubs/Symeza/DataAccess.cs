@@ -80,7 +80,15 @@ namespace Symeza.DataAccess.Services
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(_mediaType));
             if (!string.IsNullOrEmpty(_authHeader))
                 request.Headers.TryAddWithoutValidation("Authorization", _authHeader);
-            return Client.SendAsync(request).Result;
+            try
+            {
+                return Client.SendAsync(request).Result;
+            }
+            catch (AggregateException e) when (e.InnerException is HttpRequestException)
+            {
+                // A server that cannot be reached ends in a WebException, as the program expects.
+                throw new WebException(e.InnerException.Message, e.InnerException);
+            }
         }
 
         /// <summary>Keeps path and query, and takes scheme, host and port from ZENTATO_API_URL when it is set.</summary>

@@ -264,7 +264,7 @@ namespace Zentato.Publication.Services.Upload
             var root = ParentOf(listedFolder);
             foreach (var file in files)
             {
-                var relative = Path.GetFullPath(file).Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
+                var relative = Path.GetFullPath(file).Substring(root.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
                 string md5;
                 try
                 {
