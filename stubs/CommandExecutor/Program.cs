@@ -53,11 +53,7 @@ namespace CommandExecutor
                     File.Copy(source, destination, true);
                     return;
                 }
-                catch (IOException) when (attempt < 20)
-                {
-                    Thread.Sleep(500);
-                }
-                catch (UnauthorizedAccessException) when (attempt < 20)
+                catch (Exception error) when ((error is IOException || error is UnauthorizedAccessException) && attempt < 20)
                 {
                     Thread.Sleep(500);
                 }

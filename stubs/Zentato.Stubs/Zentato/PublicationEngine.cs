@@ -264,7 +264,7 @@ namespace Zentato.Publication.Services.Upload
             var root = ParentOf(listedFolder);
             foreach (var file in files)
             {
-                var relative = Path.GetFullPath(file).Substring(root.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
+                var relative = RelativeTo(root, Path.GetFullPath(file)).Replace(Path.DirectorySeparatorChar, '\\');
                 string md5;
                 try
                 {
@@ -319,6 +319,10 @@ namespace Zentato.Publication.Services.Upload
         private static string ParentOf(string folder) =>
             Path.GetDirectoryName(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar));
 
+        /// <summary>The path of a file below root, relative to it, whether or not root ends with a separator.</summary>
+        private static string RelativeTo(string root, string file) =>
+            file.Substring(root.Length).TrimStart(Path.DirectorySeparatorChar);
+
         internal static string Local(string root, string relativePath) =>
             Path.Combine(root, relativePath.Replace('\\', Path.DirectorySeparatorChar));
 
@@ -326,7 +330,7 @@ namespace Zentato.Publication.Services.Upload
         {
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
-                var copy = Path.Combine(target, file.Substring(source.TrimEnd(Path.DirectorySeparatorChar).Length + 1));
+                var copy = Path.Combine(target, RelativeTo(source, file));
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy, true);
             }
