@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Publisher.Entities;
 using Publisher.Infrastructure.App;
 using Publisher.Process;
@@ -123,10 +121,7 @@ namespace Publisher.Tests
         {
             var source = Files(Path.Combine(TestFolders.New(), "library_retry"), "a.txt", "b/c.txt");
             Prepare(116, source, "3.0");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Environment.SetEnvironmentVariable("ZENTATO_API_URL", "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port);
-            probe.Stop();
+            Environment.SetEnvironmentVariable("ZENTATO_API_URL", "http://127.0.0.1:" + ServerFixture.FreePort());
             var asked = 0;
             var answer = MessageWindow.Responder;
             MessageWindow.Responder = text =>

@@ -17,12 +17,7 @@ namespace Publisher.Tests
     {
         public ServerFixture()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Server = new PublicationsServer.PublicationsServer(port,
+            Server = new PublicationsServer.PublicationsServer(FreePort(),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), TestFolders.New());
             Server.Start();
             Environment.SetEnvironmentVariable("ZENTATO_API_URL", Server.Url);
@@ -36,6 +31,16 @@ namespace Publisher.Tests
         public static PublicationsServer.PublicationsServer Server { get; private set; }
 
         public static List<string> Messages { get; } = new List<string>();
+
+        /// <summary>A port that nothing on this machine listens on.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public void Dispose() => Server.Stop();
     }
