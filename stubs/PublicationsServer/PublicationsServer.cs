@@ -82,7 +82,7 @@ namespace PublicationsServer
             Route("POST", @"/PublicationsService/Publications/(\d+)/Logs", c => Add("PublicationLogs", ((JArray)c.Body["logs"]).Children<JObject>()));
             Route("GET", "/PublicationsService/CompatiblesComponents", c => Many(Records.Where("CompatiblesComponents", c.Query["$filter"])));
             Route("POST", "/PublicationsService/PublicationLibraries", c => Add("PublicationLibraries", new[] { (JObject)c.Body }));
-            Route("POST", "/PublicationsService/PublicationsServers/PublicationsServers", c => Add("PublicationsServers", new[] { (JObject)c.Body }));
+            Route("POST", "/PublicationsService/PublicationsServers", c => Add("PublicationsServers", new[] { (JObject)c.Body }));
 
             Route("POST", "/v1/ZentatoUpdate/Publication", c =>
             {

@@ -138,7 +138,7 @@ namespace Publisher.Infrastructure.Repositories
         {
             try
             {
-                string url = $"{_publicationServerUrl}/PublicationsServers";
+                string url = _publicationServerUrl;
 
                 Post(url, publicationServer);
             }
