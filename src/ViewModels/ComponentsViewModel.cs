@@ -17,7 +17,7 @@ namespace Publisher.ViewModels
     public class ComponentsViewModel : ObservableObject
     {
         private bool _searchText;
-        private ObservableCollection<ComponentViewModel> _componentViewModelCollection;
+        private ObservableCollection<ComponentViewModel> _componentViewModelCollection = new ObservableCollection<ComponentViewModel>();
         private ObservableCollection<ComponentViewModel> _filtredComponents;
         private ComponentViewModel _selectedComponent;
         private string _textSearch;
@@ -32,8 +32,8 @@ namespace Publisher.ViewModels
             _chooseComponent = PublisherResources.ChooseComponent;
             _textSearch = PublisherResources.SearchComponent;
             List<Component> componentList = DataProvider.GetInstance().GetComponents();
-            // On a null or empty list the constructor returns early, so ComponentsCollection and
-            // FiltredComponents both stay null.
+            // On a null or empty list the constructor returns early, so ComponentsCollection stays
+            // empty and FiltredComponents stays null.
             if (componentList == null || componentList.Count <= 0)
             {
                 const string message = "Not Found Components";

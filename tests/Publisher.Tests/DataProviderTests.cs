@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Publisher.Infrastructure.App;
 using Publisher.Infrastructure.Helpers;
+using Publisher.Resources;
 using Publisher.ViewModels;
 using Xunit;
 
@@ -31,6 +32,27 @@ namespace Publisher.Tests
 
             page.TextCommand.Execute(string.Empty);
             Assert.Equal(all, page.FiltredComponents.Select(c => c.ComponentName));
+        }
+
+        [Fact]
+        public void ComponentsPageWithNoComponentsSearchesAnEmptyList()
+        {
+            var empty = new PublicationsServer.PublicationsServer(ServerFixture.FreePort(), null, TestFolders.New());
+            empty.Start();
+            Environment.SetEnvironmentVariable("ZENTATO_API_URL", empty.Url);
+            try
+            {
+                var page = new ComponentsViewModel();
+                Assert.Equal(PublisherResources.TryAgain, ServerFixture.Messages.Last());
+
+                page.TextCommand.Execute("plugin");
+                Assert.Empty(page.FiltredComponents);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ZENTATO_API_URL", ServerFixture.Server.Url);
+                empty.Stop();
+            }
         }
 
         [Theory]
