@@ -54,9 +54,12 @@ namespace Publisher.Tests
         [InlineData("5.60.16", "99", true)]
         [InlineData("5.61.0", "0", true)]
         [InlineData("5.60.16", "98", false)]
+        [InlineData(null, null, false)] // outside any host installation
         public void ExpressSerialNumberPublishesFromHostVersion(string version, string commit, bool canPublish)
         {
-            EnterHostInstallation(version, commit);
+            Environment.CurrentDirectory = TestFolders.New();
+            if (version != null)
+                EnterHostInstallation(version, commit);
 
             Assert.True(ExpressValidatorHelper.Is3DexpressSerialNumber("53771251"));
             Assert.False(ExpressValidatorHelper.Is3DexpressSerialNumber("53771252"));

@@ -47,6 +47,12 @@ namespace Publisher.Infrastructure.Helpers
 
             var promobPath = GetPromobVersionFile();
 
+            // With no version file there is no version, so CanPublish refuses.
+            if (!File.Exists(promobPath))
+            {
+                return null;
+            }
+
             // With several ReleaseInfo elements, the last one wins.
             foreach (XElement x in XElement.Load(promobPath).Descendants("ReleaseInfo"))
             {
@@ -61,8 +67,9 @@ namespace Publisher.Infrastructure.Helpers
             var promobVersionPathResult = string.Empty;
             var directory = new DirectoryInfo(Environment.CurrentDirectory); ;
 
-            // Walks up from the working directory until Program\bin\promob.version is found.
-            while (true)
+            // Walks up from the working directory to the root until Program\bin\promob.version is
+            // found; an empty path when there is none.
+            while (directory != null)
             {
                 var promobVersionFolder = Path.Combine(directory.FullName, "Program\\bin\\promob.version");
 
