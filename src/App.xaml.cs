@@ -223,7 +223,7 @@ namespace Publisher
         private void _identityControl_OnUserLoggedOut(object sender, EventArgs e)
         {
             IsToClose = true;
-            string type = IdentityProvider.GetIdentityControl().IdentityStatus.LoginCode;
+            string type = IdentityProvider.GetIdentityControl().IdentityStatus?.LoginCode;
             if (!string.IsNullOrEmpty(type) && !type.Equals("CanceledByUser", StringComparison.OrdinalIgnoreCase))
             {
                 MessageWindow.Show(PublisherResources.UnableToAuthenticate + " " + type + " | " + IdentityProvider.GetIdentityControl().IdentityStatus.LoginMessageDetail, @"Zentato Publisher", eMessageType.Information);
