@@ -64,8 +64,8 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
         }
 
         /// <summary>
-        /// Every value change adds another handler and none is removed, so setting a property twice
-        /// runs its command twice per event.
+        /// Every value change takes off the handler before adding it again, so a property set twice
+        /// still runs its command once per event.
         /// </summary>
         private static void PropertyChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
         {
@@ -82,11 +82,13 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
                 if (eventInfo.EventHandlerType == typeof(MouseEventHandler))
                 {
                     MouseEventHandler handler = new MouseEventHandler(OnMouseEvent);
+                    eventInfo.RemoveEventHandler(control, handler);
                     eventInfo.AddEventHandler(control, handler);
                 }
                 else if (eventInfo.EventHandlerType == typeof(MouseButtonEventHandler))
                 {
                     MouseButtonEventHandler handler = new MouseButtonEventHandler(OnMouseEvent);
+                    eventInfo.RemoveEventHandler(control, handler);
                     eventInfo.AddEventHandler(control, handler);
                 }
             }
@@ -102,11 +104,13 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
                     if (eventInfo.EventHandlerType == typeof(MouseEventHandler))
                     {
                         MouseEventHandler handler = new MouseEventHandler(OnMouseEvent);
+                        eventInfo.RemoveEventHandler(panel, handler);
                         eventInfo.AddEventHandler(panel, handler);
                     }
                     else if (eventInfo.EventHandlerType == typeof(MouseButtonEventHandler))
                     {
                         MouseButtonEventHandler handler = new MouseButtonEventHandler(OnMouseEvent);
+                        eventInfo.RemoveEventHandler(panel, handler);
                         eventInfo.AddEventHandler(panel, handler);
                     }
                 }

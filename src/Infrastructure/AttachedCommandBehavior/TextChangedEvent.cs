@@ -42,6 +42,7 @@ namespace Publisher.Infrastructure.AttachedCommandBehavior
             if (eventInfo.EventHandlerType == typeof(TextChangedEventHandler))
             {
                 TextChangedEventHandler handler = new TextChangedEventHandler(OnTextChanged);
+                eventInfo.RemoveEventHandler(control, handler);
                 eventInfo.AddEventHandler(control, handler);
             }
         }
