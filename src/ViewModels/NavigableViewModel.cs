@@ -106,6 +106,7 @@ namespace Publisher.ViewModels
                 MessageWindow.Show(PublisherResources.NotFoundPublisherIni, "Promob Publisher", eMessageType.Error);
                 LogService.WriteMessage("Not found System Folder", "Publisher");
                 System.Windows.Application.Current.MainWindow.Close();
+                return;
             }
 
             // A catalogue publication needs either a LibraryId or a non-zero ComponentId. When
@@ -115,6 +116,7 @@ namespace Publisher.ViewModels
                 MessageWindow.Show(PublisherResources.NotFoundPublisherIni, "Promob Publisher", eMessageType.Error);
                 LogService.WriteMessage("Not found LibraryId and ComponentId", "Publisher");
                 System.Windows.Application.Current.MainWindow.Close();
+                return;
             }
 
             // Verifica e recupera o Componente
@@ -698,7 +700,7 @@ namespace Publisher.ViewModels
             // Once set, _continuePublication stays true for the rest of this window's life.
             if (!string.IsNullOrEmpty(_folderChosen) || _continuePublication)
             {
-                if (!string.IsNullOrEmpty(this.SaveCopyViewModel.FolderChosen))
+                if (this.SaveCopyViewModel.IsSaveCopy && !string.IsNullOrEmpty(this.SaveCopyViewModel.FolderChosen))
                 {
                     var isValidDirectoryChosen = IsValidDirectoryChosen(this.SaveCopyViewModel.FolderChosen);
                     if (isValidDirectoryChosen != null)
