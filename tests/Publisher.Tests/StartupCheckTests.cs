@@ -23,7 +23,7 @@ namespace Publisher.Tests
         [Fact]
         public void UpdateCheckUnpacksANewerPackageAndWritesTheCommands()
         {
-            // No command executor stands in the current directory: on success it would end this process.
+            // No command executor stands beside the tests: on success it would end this process.
             EnterHostInstallation("5.40.2");
             File.Delete(Commands);
             AppInfo.GetInstance().AddData(AppInfo.INTEGRATION, new PublicationIni { SerialNumber = "87654321" });

@@ -13,14 +13,15 @@ namespace Publisher.Infrastructure.Helpers
 
         public static void Execute(string parameter)
         {
-            // The executable is looked up relative to the current directory, not the base
-            // directory.
-            if (!File.Exists(EXECUTOR))
+            // The executable is looked up in the base directory, beside this program, whatever the
+            // current directory.
+            var executor = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, EXECUTOR);
+            if (!File.Exists(executor))
             {
-                throw new FileNotFoundException(EXECUTOR);
+                throw new FileNotFoundException(executor);
             }
 
-            var proccessInfo = new ProcessStartInfo(EXECUTOR, parameter);
+            var proccessInfo = new ProcessStartInfo(executor, parameter);
             proccessInfo.WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
 
             var process = new System.Diagnostics.Process();
