@@ -92,8 +92,8 @@ namespace Publisher
             double screenHeight = SystemParameters.WorkArea.Height;
             double screenWidth = SystemParameters.WorkArea.Width;
 
-            this.Top = (screenHeight - this.Height) / 2;
-            this.Left = (screenWidth - this.Width) / 2;
+            this.Top = SystemParameters.WorkArea.Top + (screenHeight - this.Height) / 2;
+            this.Left = SystemParameters.WorkArea.Left + (screenWidth - this.Width) / 2;
         }
     }
 }

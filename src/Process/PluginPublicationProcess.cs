@@ -149,10 +149,9 @@ namespace Publisher.Process
             if (fileInfo == null)
                 return string.Empty;
 
-            // Throws NullReferenceException when the root has no Version attribute, unlike
-            // GetPluginData, which returns null for that case.
+            // Null when the root has no Version attribute, as in GetPluginData.
             return XElement.Load(fileInfo.FullName).Attributes("Version").FirstOrDefault()
-                                                   .Value;
+                                                   ?.Value;
         }
 
         public override void Finish()

@@ -303,6 +303,7 @@ namespace Publisher.ViewModels
             {
                 chosen = dialog.SelectedPath;
             }
+            dialog.Dispose();
 
             // Cancelling the dialog leaves the previous FolderChosen as it was. Unlike typing,
             // choosing a folder here does not turn on IsSaveCopy.

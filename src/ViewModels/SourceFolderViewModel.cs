@@ -301,6 +301,7 @@ namespace Publisher.ViewModels
                 FolderChosen = string.Empty;
 
             }
+            dialog.Dispose();
 
         }
 
