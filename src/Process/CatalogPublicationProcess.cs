@@ -27,10 +27,10 @@ namespace Publisher.Process
 
             // Only the subdirectories are passed to CreateControlList. Files lying directly in the
             // source folder are never handed over here.
-            foreach (var files in dirInfo.GetDirectories())
+            foreach (var directory in dirInfo.GetDirectories())
             {
 
-                _publicationService.CreateControlList(files.FullName);
+                _publicationService.CreateControlList(directory.FullName);
 
             }
 
@@ -57,10 +57,10 @@ namespace Publisher.Process
             var dirInfo = new DirectoryInfo(sourceFolder);
 
             // Every subdirectory is copied against the same loaded file list.
-            foreach (var file2 in dirInfo.GetDirectories())
+            foreach (var directory in dirInfo.GetDirectories())
             {
 
-                _publicationService.RunTempCopy(file, file2.FullName);
+                _publicationService.RunTempCopy(file, directory.FullName);
             }
 
         }

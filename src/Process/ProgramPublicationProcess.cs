@@ -133,12 +133,12 @@ namespace Publisher.Process
             if (File.Exists(programdata))
                 File.Delete(programdata);
 
-            XElement Configurations = new XElement("Configurations",
+            XElement configurations = new XElement("Configurations",
                 new XElement("LibraryId", libraryId),
                 new XElement("ExecutableName", executableName));
 
             var cryptographer = new Cryptographer("CSharp");
-            cryptographer.WriteEncryptedFile(Configurations.ToString(), programdata);
+            cryptographer.WriteEncryptedFile(configurations.ToString(), programdata);
         }
     }
 }

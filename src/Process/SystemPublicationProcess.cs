@@ -253,7 +253,7 @@ namespace Publisher.Process
                 // If posting compatibilities or libraries fails, the publication that
                 // base.CreatePublication just created is deleted. A SingleMessageException is
                 // rethrown as it is, and any other error is wrapped in one.
-                var compatibilities = GetComponetsCompatibilities(_publicationService.ComponentFilesList.PublicationId, product.Id);
+                var compatibilities = GetComponentsCompatibilities(_publicationService.ComponentFilesList.PublicationId, product.Id);
                 if (compatibilities != null && compatibilities.Count > 0)
                 {
                     foreach (var item in compatibilities)
@@ -321,7 +321,7 @@ namespace Publisher.Process
                 throw new SingleMessageException(PublisherResources.UnableCompletePublicationComponent);
             }
 
-            var compatibilities = GetComponetsCompatibilities(wildcardComponentFileList.PublicationId, productId);
+            var compatibilities = GetComponentsCompatibilities(wildcardComponentFileList.PublicationId, productId);
             if (compatibilities != null)
             {
                 foreach (var item in compatibilities)
@@ -361,7 +361,7 @@ namespace Publisher.Process
             return products.Select(p => p.ErpCode).ToList();
         }
 
-        private List<PublicationsComponentsCompatibilities> GetComponetsCompatibilities(int publicationId, int productId)
+        private List<PublicationsComponentsCompatibilities> GetComponentsCompatibilities(int publicationId, int productId)
         {
             var retorno = new List<PublicationsComponentsCompatibilities>();
 

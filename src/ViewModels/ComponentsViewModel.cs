@@ -16,7 +16,7 @@ namespace Publisher.ViewModels
     /// </summary>
     public class ComponentsViewModel : ObservableObject
     {
-        private bool _searchText;
+        private bool _searchTextCleared;
         private ObservableCollection<ComponentViewModel> _componentViewModelCollection = new ObservableCollection<ComponentViewModel>();
         private ObservableCollection<ComponentViewModel> _filtredComponents;
         private ComponentViewModel _selectedComponent;
@@ -200,10 +200,10 @@ namespace Publisher.ViewModels
         /// </summary>
         private void TextSearchMouseDown_Execute()
         {
-            if (!_searchText)
+            if (!_searchTextCleared)
             {
                 TextSearch = string.Empty;
-                _searchText = true;
+                _searchTextCleared = true;
             }
         }
 

@@ -32,7 +32,7 @@ namespace Publisher.ViewModels
 
     public class NavigableViewModel : ObservableObject
     {
-        PropertyObserver<ComponentsViewModel> _observerComponentTypesViewModel;
+        PropertyObserver<ComponentsViewModel> _observerComponentsViewModel;
         PropertyObserver<SourceFolderViewModel> _observerSourceFolderViewModel;
         PropertyObserver<SaveCopyViewModel> _observerSaveCopyViewModel;
         PropertyObserver<RunningPublicationViewModel> _observerRunningPublicationViewModel;
@@ -153,7 +153,7 @@ namespace Publisher.ViewModels
             {
                 try
                 {
-                    _component = App.DataProvider.GetInstance().GeComponent(_publicationIni.ComponentId);
+                    _component = App.DataProvider.GetInstance().GetComponent(_publicationIni.ComponentId);
                     App.AppInfo.GetInstance().AddData("Component", new ComponentViewModel(_component));
                 }
                 catch (Exception exc)
@@ -411,7 +411,7 @@ namespace Publisher.ViewModels
                 }
                 // The selection handler is registered only after construction succeeds. On failure
                 // ComponentsViewModel stays null.
-                _observerComponentTypesViewModel = new PropertyObserver<ComponentsViewModel>(this.ComponentsViewModel).
+                _observerComponentsViewModel = new PropertyObserver<ComponentsViewModel>(this.ComponentsViewModel).
                     RegisterHandler(c => c.SelectedComponent, this.SelectedComponentPropertyEvent);
             }
 
@@ -752,7 +752,7 @@ namespace Publisher.ViewModels
                 {
                     App.AppInfo.GetInstance().CancelPending = true;
                     _canClose = true;
-                    RunningPublicationViewModel.CancelledByeUser = true;
+                    RunningPublicationViewModel.CancelledByUser = true;
                     RunningPublicationViewModel.Worker.CancelAsync();
                     _closeApp = true;
                     return;

@@ -53,11 +53,11 @@ namespace Publisher.ViewModels
         //Flag que indica se a origem e o catalogo.
         private bool _sourceIsCatalog;
         //Flag que indica se a publicacao foi registrada.
-        private bool _registredPublication;
+        private bool _registeredPublication;
         //Armazena a exceção caso aconteça algum erro durante a publicacao.
         private Exception _processException;
         //Recupera os resources.
-        private ResourceManager _resourceManger = new ResourceManager(typeof(PublisherResources));
+        private ResourceManager _resourceManager = new ResourceManager(typeof(PublisherResources));
 
         /// <summary>
         /// Inicializa uma nova instância de <see cref="RunningPublicationViewModel"/>.
@@ -96,7 +96,7 @@ namespace Publisher.ViewModels
             this._progress = 0;
             this._done = false;
             this._cancelled = false;
-            this._registredPublication = false;
+            this._registeredPublication = false;
 
             AppInfo.GetInstance().RunningPublication = true;
 
@@ -129,11 +129,11 @@ namespace Publisher.ViewModels
                 // name, so the path passed on uses the name as stored on disk. If nothing matches,
                 // FirstOrDefault returns null and reading FullName throws. A root folder has no
                 // Parent, so it throws as well.
-                DirectoryInfo sourceFolderLoweredCase = (from d in sourceFolder.Parent.GetDirectories()
+                DirectoryInfo sourceFolderOnDisk = (from d in sourceFolder.Parent.GetDirectories()
                                                          where d.Name.Equals(sourceFolder.Name, StringComparison.InvariantCultureIgnoreCase)
                                                          select d).FirstOrDefault();
 
-                publication.PreCopy(sourceFolderLoweredCase.FullName);
+                publication.PreCopy(sourceFolderOnDisk.FullName);
 
                 // A cancel before the upload removes the partial copy through CleanOldPublication.
                 // Cancels after the copy stage return without that cleanup.
@@ -144,7 +144,7 @@ namespace Publisher.ViewModels
                     return;
                 }
 
-                publication.Copy(sourceFolderLoweredCase.FullName);
+                publication.Copy(sourceFolderOnDisk.FullName);
                 if (this._worker.CancellationPending)
                 {
                     publication.CleanOldPublication();
@@ -187,7 +187,7 @@ namespace Publisher.ViewModels
             // The state is captured right after registration. IsDone decides whether a later error
             // still marks the publication as cancelled. ProcessException lets an error the process
             // recorded without throwing reach the completion handler.
-            this._registredPublication = publication.IsDone;  
+            this._registeredPublication = publication.IsDone;  
             this._processException = publication.ProcessException;
 
             publication.Backup();
@@ -312,7 +312,7 @@ namespace Publisher.ViewModels
 
                     // No message is shown when the user cancelled, but the error is still logged
                     // below.
-                    if (!this.CancelledByeUser)
+                    if (!this.CancelledByUser)
                     {
                         if (exceptionTmp is QueuesServiceException)
                         {
@@ -330,7 +330,7 @@ namespace Publisher.ViewModels
                 Error = exceptionTmp;
                 // An error that happens after the publication was registered is reported, but it
                 // does not mark the publication as cancelled.
-                if (!_registredPublication)
+                if (!_registeredPublication)
                 {
                     this.Cancelled = true;
                 }
@@ -351,7 +351,7 @@ namespace Publisher.ViewModels
         private void SetUIValues(int progressPercentage, PublicationProgressInfo progressInfo)
         {
             // The resource key is the enum member name. A missing key makes GetString return null.
-            this.CurrentAction = _resourceManger.GetString(progressInfo.Action.ToString());
+            this.CurrentAction = _resourceManager.GetString(progressInfo.Action.ToString());
 
             // For these steps, CurrentRunning is filled only when the item detail is non-empty.
             // Otherwise it is cleared.
@@ -371,7 +371,7 @@ namespace Publisher.ViewModels
             {
                 // For these steps, the action text moves into CurrentRunning and CurrentAction is
                 // cleared. The percentage goes into CurrentProgress instead.
-                this.CurrentRunning = string.Format("{0} - {1}", _resourceManger.GetString(progressInfo.Action.ToString()), progressInfo.ItensDescription);
+                this.CurrentRunning = string.Format("{0} - {1}", _resourceManager.GetString(progressInfo.Action.ToString()), progressInfo.ItensDescription);
                 this.CurrentAction = string.Empty;
                 this.CurrentProgress = string.Format("{0}%", progressPercentage);
             }
@@ -391,7 +391,7 @@ namespace Publisher.ViewModels
         /// <summary>
         /// Flag que indica se a publicação foi cancelada.
         /// </summary>
-        public bool CancelledByeUser { get; set; }
+        public bool CancelledByUser { get; set; }
 
         /// <summary>
         /// Descrição da publicação sendo realizada.

@@ -16,7 +16,7 @@ namespace Publisher.ViewModels
     public class SaveCopyViewModel : ObservableObject
     {
         //Observer da flag indica a origem valida.
-        private PropertyObserver<SaveCopyViewModel> _observerSourceFolderViewModel;
+        private PropertyObserver<SaveCopyViewModel> _observerSaveCopyViewModel;
         //Armazena o nome do componente sendo publicado.
         private string _componentName;
         //Armazena a descrição da janela.
@@ -59,14 +59,14 @@ namespace Publisher.ViewModels
 
             // Any change to the folder, the save-copy flag or the compact flag reruns the
             // validation below.
-            this._observerSourceFolderViewModel = new PropertyObserver<SaveCopyViewModel>(this)
+            this._observerSaveCopyViewModel = new PropertyObserver<SaveCopyViewModel>(this)
                 .RegisterHandler(s => s.FolderChosen, this.IsReadyPropertyEvent)
                 .RegisterHandler(p => p.IsSaveCopy, this.IsReadyPropertyEvent)
                 .RegisterHandler(p => p.IsCompactMedia, this.IsReadyPropertyEvent);
         }
 
         //Método usado para validar se o destino escolhido é valido.
-        private void IsReadyPropertyEvent(SaveCopyViewModel sourceFolderViewModel)
+        private void IsReadyPropertyEvent(SaveCopyViewModel saveCopyViewModel)
         {
             // With no copy, the view model is always ready, and compaction is hidden and forced
             // off. With a copy, it is ready only when a folder is given. Forcing IsCompactMedia to

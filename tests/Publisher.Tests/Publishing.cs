@@ -21,7 +21,7 @@ namespace Publisher.Tests
         public static ComponentViewModel Prepare(int componentId, string sourceFolder, string componentVersion = null,
             PublicationIni integration = null, LicenseProduct product = null, string saveCopyFolder = null, bool compactMedia = false)
         {
-            var component = new ComponentViewModel(DataProvider.GetInstance().GeComponent(componentId));
+            var component = new ComponentViewModel(DataProvider.GetInstance().GetComponent(componentId));
             var appInfo = AppInfo.GetInstance();
             appInfo.AddData(AppInfo.COMPONENT, component);
             appInfo.AddData(AppInfo.SOURCEFOLDER, sourceFolder);

@@ -116,7 +116,7 @@ namespace Publisher.Infrastructure.App
             return productRelatedComponent;
         }
 
-        public Component GeComponent(int componentId)
+        public Component GetComponent(int componentId)
         {
             var component = _publicationsServiceRepository.GetComponent(componentId);
 
@@ -133,7 +133,7 @@ namespace Publisher.Infrastructure.App
             var components = new List<Component>();
             // One call per id; missing components stay as null entries at the same position as
             // their id.
-            componentsId.ForEach(id => components.Add(GeComponent(id)));
+            componentsId.ForEach(id => components.Add(GetComponent(id)));
 
             return components;
         }
@@ -454,10 +454,10 @@ namespace Publisher.Infrastructure.App
             var filePath = string.Empty;
             while (di != null)
             {
-                var fromMasPath = Path.Combine(di.FullName, "Program\\bin\\promob.version");
-                if (File.Exists(fromMasPath))
+                var candidatePath = Path.Combine(di.FullName, "Program\\bin\\promob.version");
+                if (File.Exists(candidatePath))
                 {
-                    filePath = fromMasPath;
+                    filePath = candidatePath;
                     break;
                 }
                 else

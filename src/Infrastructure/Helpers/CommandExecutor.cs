@@ -21,11 +21,11 @@ namespace Publisher.Infrastructure.Helpers
                 throw new FileNotFoundException(executor);
             }
 
-            var proccessInfo = new ProcessStartInfo(executor, parameter);
-            proccessInfo.WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+            var processInfo = new ProcessStartInfo(executor, parameter);
+            processInfo.WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
 
             var process = new System.Diagnostics.Process();
-            process.StartInfo = proccessInfo;
+            process.StartInfo = processInfo;
 
             try
             {

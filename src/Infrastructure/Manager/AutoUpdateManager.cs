@@ -19,7 +19,7 @@ namespace Publisher.Infrastructure.Manager
     {
         private static string autoUpdateUrl = (Environment.GetEnvironmentVariable("ZENTATO_API_URL") ?? "https://api.publications.example") + "/PublicationsService/Publisher/DownloadUpdate";
 
-        public static bool UpdateZentatoPublisher(bool isCatalgoSource, string[] args = null)
+        public static bool UpdateZentatoPublisher(bool isCatalogSource, string[] args = null)
         {
             if (Debugger.IsAttached)
             {
@@ -40,7 +40,7 @@ namespace Publisher.Infrastructure.Manager
                 string versionZentato = "0";
                 string serialNumberZentato = "70726f6d6f62";
 
-                if (isCatalgoSource)
+                if (isCatalogSource)
                 {
                     versionZentato = DataProvider.GetInstance().GetProgramVersionByPromobVersionFile();
                     serialNumberZentato = AppInfo.GetInstance().GetData<PublicationIni>("Integration").SerialNumber;
@@ -113,13 +113,13 @@ namespace Publisher.Infrastructure.Manager
                 commands.Add(command);
             }
 
-            XElement exec_auth = new XElement("comando", "");
-            exec_auth.Add(new XAttribute("id", "executarArquivo"));
+            XElement executeCommand = new XElement("comando", "");
+            executeCommand.Add(new XAttribute("id", "executarArquivo"));
 
             parameter = new XElement("parametro", "");
             parameter.Add(new XAttribute("id", "arquivo"));
             parameter.Add(new XAttribute("valor", Path.Combine(destFolder, Path.GetFileName(Assembly.GetExecutingAssembly().Location))));
-            exec_auth.Add(parameter);
+            executeCommand.Add(parameter);
 
             if (args != null && args.Length > 0)
             {
@@ -133,20 +133,20 @@ namespace Publisher.Infrastructure.Manager
                 parameter = new XElement("parametro", "");
                 parameter.Add(new XAttribute("id", "parametros"));
                 parameter.Add(new XAttribute("valor", argumentsString));
-                exec_auth.Add(parameter);
+                executeCommand.Add(parameter);
             }
 
-            commands.Add(exec_auth);
+            commands.Add(executeCommand);
 
-            XElement delete_temp = new XElement("comando", "");
-            delete_temp.Add(new XAttribute("id", "deletar"));
+            XElement deleteCommand = new XElement("comando", "");
+            deleteCommand.Add(new XAttribute("id", "deletar"));
 
             parameter = new XElement("parametro", "");
             parameter.Add(new XAttribute("id", "destino"));
             parameter.Add(new XAttribute("valor", Path.Combine(Path.GetTempPath(), "pub_au")));
-            delete_temp.Add(parameter);
+            deleteCommand.Add(parameter);
 
-            commands.Add(delete_temp);
+            commands.Add(deleteCommand);
 
             return commands;
         }

@@ -20,7 +20,7 @@ namespace Publisher.Infrastructure.Repositories
 
         private string _publicationsPackageUrl = "https://api.publications.example/PublicationsService/PublicationsPackage";
 
-        private string _producRelateComponentUrl = "https://api.publications.example/PublicationsService/ProductRelatedComponents";
+        private string _productRelatedComponentUrl = "https://api.publications.example/PublicationsService/ProductRelatedComponents";
 
         private string _componentUrl = "https://api.publications.example/PublicationsService/Components";
 
@@ -218,7 +218,7 @@ namespace Publisher.Infrastructure.Repositories
         {
             try
             {
-                return Get<ProductRelatedComponent>(_producRelateComponentUrl, new { productId });
+                return Get<ProductRelatedComponent>(_productRelatedComponentUrl, new { productId });
             }
             catch
             {
