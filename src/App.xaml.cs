@@ -11,6 +11,7 @@ using Publisher.Entities;
 using Publisher.Infrastructure.App;
 using Publisher.Infrastructure.Helpers;
 using Publisher.Infrastructure.Manager;
+using Publisher.Infrastructure.Security;
 using Publisher.Resources;
 using Zentato.Globalization;
 
@@ -30,7 +31,7 @@ namespace Publisher
         /// </summary>
         protected override async void OnStartup(StartupEventArgs e)
         {
-            SecurityInternalDefaults.InitializeSecurityProperties(1, string.Empty, StartupArgs.GetJwt(e.Args));
+            SecurityInternalDefaults.InitializeSecurityProperties(PublisherSecurityInternalDefaults.ApplicationTypeId, string.Empty, StartupArgs.GetJwt(e.Args));
             CultureInfoProvider.SetCurrentCulture();
 
             // Defaults to false; Bootstrap sets it to true only when command-line arguments are
@@ -185,7 +186,7 @@ namespace Publisher
         private async Task IdentityLogin(EventHandler action)
         {
             IdentityProvider.ResetControl();
-            SecurityInternalDefaults.InitializeSecurityProperties(1, "<product-id>", string.Empty);
+            SecurityInternalDefaults.InitializeSecurityProperties(PublisherSecurityInternalDefaults.ApplicationTypeId, "<product-id>", string.Empty);
             IdentityProvider.GetIdentityControl().OnUserLoggedIn += action;
             IdentityProvider.GetIdentityControl().OnUserLoggedOut += _identityControl_OnUserLoggedOut;
             await IdentityProvider.GetIdentityControl().SignIn();

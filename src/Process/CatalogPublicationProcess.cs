@@ -77,7 +77,7 @@ namespace Publisher.Process
             // The compatibility version is the current program version. The compatible component
             // id is fixed at 1.
             publicationsComponentsCompatibilities.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.Program);
-            publicationsComponentsCompatibilities.CompatibleComponentId = 1;
+            publicationsComponentsCompatibilities.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             publicationsComponentsCompatibilities.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
             // If no "Integration" data is stored, serialNumber is null and is passed on as null.

@@ -61,7 +61,7 @@ namespace Publisher.Process
             // type, not from the program type.
             publicationsComponentsCompatibilities.CompatibilityVersion =
                 DataProvider.GetInstance().GetProgramVersion(eComponentType.Plugin);
-            publicationsComponentsCompatibilities.CompatibleComponentId = 1;
+            publicationsComponentsCompatibilities.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             publicationsComponentsCompatibilities.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
             // A missing "Integration" entry gives a null serial number, which is posted as is.

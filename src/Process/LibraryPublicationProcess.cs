@@ -88,7 +88,7 @@ namespace Publisher.Process
             // The compatible version is whatever the server reports for Library at the moment of
             // publishing, not a value taken from the published files.
             compatibility.CompatibilityVersion = Publisher.Infrastructure.App.DataProvider.GetInstance().GetProgramVersion(eComponentType.Library);
-            compatibility.CompatibleComponentId = 1;
+            compatibility.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             compatibility.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
             string serialNumber = Publisher.Infrastructure.App.AppInfo.GetInstance().GetData<Publisher.Entities.PublicationIni>("Integration")?.SerialNumber;

@@ -120,7 +120,7 @@ namespace Publisher.Process
             PublicationsComponentsCompatibilities compatibility = new PublicationsComponentsCompatibilities();
             compatibility.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.PluginsBENG);
             // Pins compatibility to component 1 at the version the server reports for PluginsBENG.
-            compatibility.CompatibleComponentId = 1;
+            compatibility.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             compatibility.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
             string serialNumber = AppInfo.GetInstance().GetData<PublicationIni>("Integration")?.SerialNumber;

@@ -390,7 +390,7 @@ namespace Publisher.Process
             {
                 PublicationId = publicationId,
                 CompatibilityVersion = zentatoVersion,
-                CompatibleComponentId = 1
+                CompatibleComponentId = AppInfo.PROMOBCOMPONENTID
             };
             retorno.Add(compatibilityZentato);
 

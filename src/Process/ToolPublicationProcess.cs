@@ -73,7 +73,7 @@ namespace Publisher.Process
 
             var compatibility = new PublicationsComponentsCompatibilities();
             compatibility.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.Tools);
-            compatibility.CompatibleComponentId = 1;
+            compatibility.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             compatibility.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
             var iniFile = AppInfo.GetInstance().GetData<PublicationIni>("Integration");

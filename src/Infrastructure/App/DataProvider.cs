@@ -271,7 +271,7 @@ namespace Publisher.Infrastructure.App
                 // Only rows for compatible component 1 count. A publication fits when
                 // promobVersion is equal to or newer than one of its minimum versions; for
                 // example, 5.2.10 fits a row of 5.2.3.
-                if (items.Where(c => c.CompatibleComponentId == 1).Any(c => promobVersion.CompareVersion(c.CompatibilityVersion) >= 0))
+                if (items.Where(c => c.CompatibleComponentId == AppInfo.PROMOBCOMPONENTID).Any(c => promobVersion.CompareVersion(c.CompatibilityVersion) >= 0))
                 {
                     return publication;
                 }
