@@ -26,7 +26,7 @@ namespace Publisher.Process
 
         public override void PreCopy(string sourceFolder)
         {
-            string path = Publisher.Infrastructure.App.AppInfo.GetInstance().GetData<string>("SourceFolder");
+            string path = AppInfo.GetInstance().GetData<string>("SourceFolder");
          
             // Files are prepared from the configured SourceFolder, while the control list below
             // uses the sourceFolder argument; the two can differ.
@@ -77,7 +77,7 @@ namespace Publisher.Process
 
         public override string GetVersion()
         {
-            return Publisher.Infrastructure.App.AppInfo.GetInstance().GetData<string>("ComponentVersion");
+            return AppInfo.GetInstance().GetData<string>("ComponentVersion");
         }
 
         public override void CreatePublication()
@@ -87,12 +87,12 @@ namespace Publisher.Process
             PublicationsComponentsCompatibilities compatibility = new PublicationsComponentsCompatibilities();
             // The compatible version is whatever the server reports for Library at the moment of
             // publishing, not a value taken from the published files.
-            compatibility.CompatibilityVersion = Publisher.Infrastructure.App.DataProvider.GetInstance().GetProgramVersion(eComponentType.Library);
+            compatibility.CompatibilityVersion = DataProvider.GetInstance().GetProgramVersion(eComponentType.Library);
             compatibility.CompatibleComponentId = AppInfo.PROMOBCOMPONENTID;
             compatibility.PublicationId = _publicationService.ComponentFilesList.PublicationId;
 
-            string serialNumber = Publisher.Infrastructure.App.AppInfo.GetInstance().GetData<Publisher.Entities.PublicationIni>("Integration")?.SerialNumber;
-            Publisher.Infrastructure.App.DataProvider.GetInstance().PostCompatiblesComponents(serialNumber, _componentFilesList.ComponentID, compatibility);
+            string serialNumber = AppInfo.GetInstance().GetData<Publisher.Entities.PublicationIni>("Integration")?.SerialNumber;
+            DataProvider.GetInstance().PostCompatiblesComponents(serialNumber, _componentFilesList.ComponentID, compatibility);
         }
     }
 }

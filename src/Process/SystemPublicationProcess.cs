@@ -93,9 +93,6 @@ namespace Publisher.Process
             if (_worker.CancellationPending)
                 return;
 
-            if (_worker.CancellationPending)
-                return;
-
             // Directories are dropped only after every control list has been merged, so the filter
             // covers system, BData, CatalogBuilder and plugin entries alike.
             if (iniFile.IgnoredDirectories != null && iniFile.IgnoredDirectories.Count > 0)

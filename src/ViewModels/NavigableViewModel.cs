@@ -24,7 +24,6 @@ using Publisher.Entities;
 using Publisher.Models;
 using Publisher.Infrastructure.Helpers;
 using Zentato.Publication.Entities.Results;
-using Publishes = Zentato.Publication.Entities;
 
 namespace Publisher.ViewModels
 {
@@ -669,7 +668,7 @@ namespace Publisher.ViewModels
             if (File.Exists(pathFileControleList))
             {
                 //ler xml - > ComponentsFilesList
-                Publishes.ComponentFilesList componentFilesList = XmlObjectSerializer<Publishes.ComponentFilesList>.Load(pathFileControleList);
+                ComponentFilesList componentFilesList = XmlObjectSerializer<ComponentFilesList>.Load(pathFileControleList);
 
                 string pathFileUpdate = Path.Combine(App.AppInfo.TEMPPUBLISHERFOLDER, component.ComponentName, componentFilesList.RequestId.ToString());
 

@@ -240,8 +240,6 @@ namespace Publisher.ViewModels
                 }
                 else if (e.UserState is ProgressInfoCompactMedia)
                 {
-
-                    var progressInfo = e.UserState as ProgressInfoCompactMedia;
                     this.CurrentRunning = String.Format("{0}%", e.ProgressPercentage);
                     this.CurrentProgress = string.Empty;
                     this.CurrentAction = PublisherResources.CompactMedia;

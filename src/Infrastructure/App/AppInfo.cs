@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
-using ProCADRepositorio = SymeZa.Repositorio;
 
 namespace Publisher.Infrastructure.App
 {

@@ -106,26 +106,12 @@ namespace Publisher.Infrastructure.App
 
         public ProductRelatedComponent GetProductRelatedComponentByProductID(string serialNumber, int productId)
         {
-            var productRelatedComponent = _publicationsRepository.GetProductRelatedComponentByProductID(serialNumber, productId);
-            
-            if (productRelatedComponent == null)
-            {
-                return null;
-            }
-
-            return productRelatedComponent;
+            return _publicationsRepository.GetProductRelatedComponentByProductID(serialNumber, productId);
         }
 
         public Component GetComponent(int componentId)
         {
-            var component = _publicationsServiceRepository.GetComponent(componentId);
-
-            if (component == null)
-            {
-                return null;
-            }
-
-            return component;
+            return _publicationsServiceRepository.GetComponent(componentId);
         }
 
         public List<Component> GetComponents(List<int> componentsId)
@@ -210,23 +196,17 @@ namespace Publisher.Infrastructure.App
 
         public Zentato.Entities.Publication GetPublication(int publicationId)
         {
-            var publication = _publicationsServiceRepository.GetPublication(publicationId);
-
-            return publication;
+            return _publicationsServiceRepository.GetPublication(publicationId);
         }
 
         public int PostPublication(string serialNumber, int componentId, Zentato.Entities.Publication publication)
         {
-            var id = _publicationsServiceRepository.PostPublication(serialNumber, componentId, publication);
-
-            return id;
+            return _publicationsServiceRepository.PostPublication(serialNumber, componentId, publication);
         }
 
         public int PutPublication(string serialNumber, int componentId, int publicationId, Zentato.Entities.Publication publication)
         {
-            var id = _publicationsServiceRepository.PutPublication(serialNumber, componentId, publicationId, publication);
-
-            return id;
+            return _publicationsServiceRepository.PutPublication(serialNumber, componentId, publicationId, publication);
         }
 
         public void DeleteInvalidPublication(string serialNumber, int componentId, int id)
@@ -287,9 +267,7 @@ namespace Publisher.Infrastructure.App
 
         public ComponentType GetComponentTypeByComponentId(int componentId)
         {
-            var componentType = _publicationsServiceRepository.GetComponentType(componentId);
-
-            return componentType;
+            return _publicationsServiceRepository.GetComponentType(componentId);
         }
 
         /// <summary>
@@ -322,23 +300,17 @@ namespace Publisher.Infrastructure.App
         /// <returns></returns>
         public List<Zentato.Entities.PublicationPackageItem> GetPublicationsPackage(string serialNumber)
         {
-            var publication = _publicationsServiceRepository.GetPublicationsPackageBySerialNumber(serialNumber);
-
-            return publication;
+            return _publicationsServiceRepository.GetPublicationsPackageBySerialNumber(serialNumber);
         }
 
         public List<Zentato.Entities.Publication> GetPublications(int componentId)
         {
-            var publications = _publicationsServiceRepository.GetPublications(componentId);
-
-            return publications;
+            return _publicationsServiceRepository.GetPublications(componentId);
         }
 
         public int GetPublicationsCountByYear(int componentId, int year)
         {
-            var publicationsCount = _publicationsServiceRepository.GetPublicationsCountByYear(componentId, year);
-
-            return publicationsCount;
+            return _publicationsServiceRepository.GetPublicationsCountByYear(componentId, year);
         }
 
         public void PostCompatiblesComponents(string serialNumber, int componentId, PublicationsComponentsCompatibilities item)
@@ -348,9 +320,7 @@ namespace Publisher.Infrastructure.App
 
         public int GetComponentPublicationsCount(int componentId)
         {
-            var publicationsCount = _publicationsServiceRepository.GetComponentPublicationsCount(componentId);
-
-            return publicationsCount;
+            return _publicationsServiceRepository.GetComponentPublicationsCount(componentId);
         }
 
         public void PostPublicationLibraries(int publicationId)

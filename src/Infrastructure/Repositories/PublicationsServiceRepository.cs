@@ -138,9 +138,7 @@ namespace Publisher.Infrastructure.Repositories
         {
             try
             {
-                string url = _publicationServerUrl;
-
-                Post(url, publicationServer);
+                Post(_publicationServerUrl, publicationServer);
             }
             catch (Exception ex)
             {
