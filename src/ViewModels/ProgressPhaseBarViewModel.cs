@@ -15,7 +15,7 @@ namespace Publisher.ViewModels
         //PhasesSpot2[i] representa a cor do 2º ponto indicativo da barra de progresso da phase i + 1
         private ObservableCollection<string> _phaseSpot2;
         //Armazena a phase atual
-        private int _actualPhase;
+        private int _currentPhase;
 
         //Cores do estado desativado
         private string _desactiveSpot1;
@@ -46,12 +46,12 @@ namespace Publisher.ViewModels
             this._desactiveSpot2 = "#FF606870";
 
             // Each collection holds exactly four entries, one per phase. Next and Previous index
-            // them with _actualPhase, so the count must cover indexes 0 to 3.
+            // them with _currentPhase, so the count must cover indexes 0 to 3.
             this._phaseSpot1 = new ObservableCollection<string>() { _activeSpot1, _desactiveSpot1, _desactiveSpot1, _desactiveSpot1 }; //Começa destacando a primeira phase
             this._phaseSpot2 = new ObservableCollection<string>() { _activeSpot2, _desactiveSpot2, _desactiveSpot2, _desactiveSpot2 };
 
             // This is a zero-based index from 0 to 3. Only Next and Previous change it.
-            this._actualPhase = 0; //phase 1
+            this._currentPhase = 0; //phase 1
 
             this._phase1 = "";
             this._phase2 = "";
@@ -64,18 +64,18 @@ namespace Publisher.ViewModels
         {
             // The bound of 3 keeps the increment from indexing past the fourth entry. At the last
             // phase, Next does nothing.
-            if (this._actualPhase < 3)
+            if (this._currentPhase < 3)
             {
                 // The current entry is cleared before the index moves. For example, going from
                 // index 1 turns entry 1 inactive, then entry 2 active. Without this, two phases
                 // would stay highlighted.
-                this._phaseSpot1[this._actualPhase] = DesactiveSpot1; //Desativa o spot1 da phase atual
-                this._phaseSpot2[this._actualPhase] = DesactiveSpot2; //Desativa o spot2 da phase atual
+                this._phaseSpot1[this._currentPhase] = DesactiveSpot1; //Desativa o spot1 da phase atual
+                this._phaseSpot2[this._currentPhase] = DesactiveSpot2; //Desativa o spot2 da phase atual
 
-                this._actualPhase++; //Atualiza a phase atual
+                this._currentPhase++; //Atualiza a phase atual
 
-                this._phaseSpot1[this._actualPhase] = ActiveSpot1; //Ativa o spot1 da nova phase atual
-                this._phaseSpot2[this._actualPhase] = ActiveSpot2; //Ativa o spot2 da nova phase atual
+                this._phaseSpot1[this._currentPhase] = ActiveSpot1; //Ativa o spot1 da nova phase atual
+                this._phaseSpot2[this._currentPhase] = ActiveSpot2; //Ativa o spot2 da nova phase atual
             }
         }
 
@@ -102,15 +102,15 @@ namespace Publisher.ViewModels
         {
             // The bound of 0 keeps the decrement from reaching -1. At the first phase, Previous
             // does nothing.
-            if (this._actualPhase > 0)
+            if (this._currentPhase > 0)
             {
-                this._phaseSpot1[this._actualPhase] = DesactiveSpot1; //Desativa o spot1 da phase atual
-                this._phaseSpot2[this._actualPhase] = DesactiveSpot2; //Desativa o spot2 da phase atual
+                this._phaseSpot1[this._currentPhase] = DesactiveSpot1; //Desativa o spot1 da phase atual
+                this._phaseSpot2[this._currentPhase] = DesactiveSpot2; //Desativa o spot2 da phase atual
 
-                this._actualPhase--; //Atualiza a phase atual
+                this._currentPhase--; //Atualiza a phase atual
 
-                this._phaseSpot1[this._actualPhase] = ActiveSpot1; //Ativa o spot1 da nova phase atual
-                this._phaseSpot2[this._actualPhase] = ActiveSpot2; //Ativa o spot2 da nova phase atual
+                this._phaseSpot1[this._currentPhase] = ActiveSpot1; //Ativa o spot1 da nova phase atual
+                this._phaseSpot2[this._currentPhase] = ActiveSpot2; //Ativa o spot2 da nova phase atual
             }
         }
 
